@@ -1,0 +1,7 @@
+namespace MiraRo.Animation.Characters
+{
+    public interface IIKSource
+    {
+        IKData GetIKData();
+    }
+}

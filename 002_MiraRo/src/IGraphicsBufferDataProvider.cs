@@ -1,0 +1,7 @@
+namespace MiraRo
+{
+    public interface IGraphicsBufferDataProvider<T> where T : struct
+    {
+        T GetGraphicsBufferData();
+    }
+}

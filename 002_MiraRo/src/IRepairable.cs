@@ -1,0 +1,7 @@
+namespace MiraRo
+{
+    public interface IRepairable
+    {
+        bool OnRepair(float repairAmount);
+    }
+}

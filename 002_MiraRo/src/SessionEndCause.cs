@@ -1,0 +1,7 @@
+namespace MiraRo
+{
+    public enum SessionEndCause
+    {
+        Unknown, Manual, Quit, Death, AFK, Ending
+    }
+}
