@@ -85,7 +85,7 @@ namespace MiraRo
             }
         }
 
-        public float GetAsFloatOrDefault(float defaultValue)
+        public float GetAsFloatOrDefault(float defaultValue = 0)
         {
             return GetAsFloat() ?? defaultValue;
         }

@@ -52,7 +52,7 @@ namespace MiraRo.Reflection
                 throw new InvalidOperationException($"Unsupported member type '{memberInfo.MemberType}'");
         }
 
-        public void SetValue(object value, bool additive, bool throwException = true)
+        public void SetValue(object value, bool additive = false, bool throwException = true)
         {
             try
             {

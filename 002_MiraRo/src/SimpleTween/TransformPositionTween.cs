@@ -10,6 +10,14 @@ namespace SimpleTween
         public readonly Transform target;
         public readonly bool local;
 
+        public TransformPositionTween(Transform target, Vector3? start, Vector3 end, float duration, bool local = false) : base(start ?? default, end, duration)
+        {
+            this.target = target;
+            this.local = local;
+            hasCustomStartValue = start.HasValue;
+            startValueInitialized = start.HasValue;
+        }
+
         protected override Vector3 GetCurrentValue()
         {
             return local ? target.localPosition : target.position;

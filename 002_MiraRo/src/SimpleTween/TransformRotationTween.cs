@@ -10,6 +10,14 @@ namespace SimpleTween
         public readonly Transform target;
         public readonly bool local;
 
+        public TransformRotationTween(Transform target, Quaternion? start, Quaternion end, float duration, bool local = false) : base(start ?? default, end, duration)
+        {
+            this.target = target;
+            this.local = local;
+            hasCustomStartValue = start.HasValue;
+            startValueInitialized = start.HasValue;
+        }
+
         protected override Quaternion GetCurrentValue()
         {
             return local ? target.localRotation : target.rotation;

@@ -9,6 +9,13 @@ namespace SimpleTween
     {
         public readonly Transform target;
 
+        public TransformScaleTween(Transform target, Vector3? start, Vector3 end, float duration) : base(start ?? default, end, duration)
+        {
+            this.target = target;
+            hasCustomStartValue = start.HasValue;
+            startValueInitialized = start.HasValue;
+        }
+
         protected override Vector3 GetCurrentValue()
         {
             return target.localScale;

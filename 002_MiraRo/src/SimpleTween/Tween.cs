@@ -4,10 +4,37 @@ using UnityEngine;
 namespace SimpleTween
 {
     /// <summary>
+    /// Reads the current value of type T from the owner object.
+    /// </summary>
+    public delegate T GetterDelegate<T>(UnityEngine.Object owner);
+
+    /// <summary>
+    /// Applies a value between startValue and endValue, at the interpolation time t, to the owner object.
+    /// </summary>
+    public delegate void SetterDelegate<T>(UnityEngine.Object owner, T startValue, T endValue, float t);
+
+    /// <summary>
+    /// The types of easing functions that are provided by default.
+    /// </summary>
+    public enum EaseType
+    {
+        /// <summary>
+        /// Linear is 0, so a default EaseType interpolates linearly. Adding new members at the end
+        /// keeps the stored values the same.
+        /// </summary>
+        Linear, EaseIn, EaseOut, EaseInOut,
+        SineIn, SineOut, SineInOut,
+        CircleIn, CircleOut, CircleInOut
+    }
+
+    /// <summary>
     /// Chaining methods return a tween so calls can be written in sequence.
     /// </summary>
     public interface ITween
     {
+        /// <summary> True once the tween has finished or was cancelled. </summary>
+        public bool Completed { get; }
+
         /// <summary> Starts the tween. </summary>
         public void Start();
         
@@ -101,7 +128,7 @@ namespace SimpleTween
         /// </summary>
         public static ITween Tween<T>(this UnityEngine.Object obj, T targetValue, float duration, GetterDelegate<T> getter, SetterDelegate<T> setter)
         {
-            return new ValueTween<T>(obj, targetValue, duration, getter, setter);
+            return new ValueTween<T>(obj, targetValue, duration, getter, setter).AutoStart(true);
         }
     }
     
@@ -205,16 +232,20 @@ namespace SimpleTween
         }
 
         /// <summary>
-        /// Skip does not unregister the tween; it is removed on the next update once progress is 1.
+        /// Skip unregisters the tween and completes it at once.
         /// </summary>
         public void Skip()
         {
             float progress = Progress;
-            float unusedDt = (Progress - progress) / duration;
+            float unusedDt = (1 - progress) * duration;
             Progress = 1;
+            Stop();
             
             // Perform gets factor 1 directly, bypassing the easing curve.
             Perform(1, unusedDt);
+            if (Cancelled)
+                return;
+            OnComplete();
             callback?.Invoke();
         }
 

@@ -1,0 +1,135 @@
+// Stand-in for UnityEngine's Material: a shader reference plus the property values and keywords the game sets.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Material : Object
+    {
+        [SerializeField] private Shader m_Shader;
+        private ShaderPropertySheet m_Sheet = new ShaderPropertySheet();
+        private List<string> m_Keywords = new List<string>();
+        private int m_RenderQueue = -1;
+
+        internal ShaderPropertySheet sheet => m_Sheet ??= new ShaderPropertySheet();
+        private List<string> keywords => m_Keywords ??= new List<string>();
+
+        public Material(Shader shader)
+        {
+            m_Shader = shader;
+        }
+
+        public Material(Material source)
+        {
+            if (source == null) return;
+            name = source.name;
+            CopyPropertiesFromMaterial(source);
+        }
+
+        public Shader shader { get => m_Shader; set => m_Shader = value; }
+        public int renderQueue { get => m_RenderQueue >= 0 ? m_RenderQueue : (m_Shader != null ? m_Shader.renderQueue : 2000); set => m_RenderQueue = value; }
+        public int rawRenderQueue => m_RenderQueue;
+        public bool enableInstancing { get; set; }
+        public bool doubleSidedGI { get; set; }
+        public int passCount => 0;
+
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+
+        public void CopyPropertiesFromMaterial(Material mat)
+        {
+            if (mat == null) return;
+            m_Shader = mat.m_Shader;
+            m_RenderQueue = mat.m_RenderQueue;
+            sheet.CopyFrom(mat.sheet);
+            keywords.Clear();
+            keywords.AddRange(mat.keywords);
+        }
+
+        // Stand-in shaders declare no passes.
+        public int FindPass(string passName) => -1;
+
+        public string[] shaderKeywords
+        {
+            get => keywords.ToArray();
+            set { keywords.Clear(); if (value != null) foreach (var k in value) EnableKeyword(k); }
+        }
+        public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
+        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
+
+        public bool HasProperty(string name) => sheet.Has(Shader.PropertyToID(name));
+        public bool HasProperty(int nameID) => sheet.Has(nameID);
+        public bool HasFloat(string name) => sheet.HasFloat(Shader.PropertyToID(name));
+        public bool HasFloat(int nameID) => sheet.HasFloat(nameID);
+        public bool HasInt(string name) => sheet.HasFloat(Shader.PropertyToID(name));
+        public bool HasInt(int nameID) => sheet.HasFloat(nameID);
+        public bool HasInteger(string name) => sheet.HasInteger(Shader.PropertyToID(name));
+        public bool HasInteger(int nameID) => sheet.HasInteger(nameID);
+        public bool HasColor(string name) => sheet.HasVector(Shader.PropertyToID(name));
+        public bool HasColor(int nameID) => sheet.HasVector(nameID);
+        public bool HasVector(string name) => sheet.HasVector(Shader.PropertyToID(name));
+        public bool HasVector(int nameID) => sheet.HasVector(nameID);
+        public bool HasTexture(string name) => sheet.Has<Texture>(Shader.PropertyToID(name));
+        public bool HasTexture(int nameID) => sheet.Has<Texture>(nameID);
+        public bool HasMatrix(string name) => sheet.Has<Matrix4x4>(Shader.PropertyToID(name));
+        public bool HasMatrix(int nameID) => sheet.Has<Matrix4x4>(nameID);
+        public bool HasBuffer(string name) => HasBuffer(Shader.PropertyToID(name));
+        public bool HasBuffer(int nameID) => sheet.Has<GraphicsBuffer>(nameID) || sheet.Has<ComputeBuffer>(nameID);
+
+        public void SetFloat(string name, float value) => sheet.SetFloat(Shader.PropertyToID(name), value);
+        public void SetFloat(int nameID, float value) => sheet.SetFloat(nameID, value);
+        public float GetFloat(string name) => sheet.GetFloat(Shader.PropertyToID(name));
+        public float GetFloat(int nameID) => sheet.GetFloat(nameID);
+        public void SetInt(string name, int value) => sheet.SetFloat(Shader.PropertyToID(name), value);
+        public void SetInt(int nameID, int value) => sheet.SetFloat(nameID, value);
+        public int GetInt(string name) => (int)sheet.GetFloat(Shader.PropertyToID(name));
+        public int GetInt(int nameID) => (int)sheet.GetFloat(nameID);
+        public void SetInteger(string name, int value) => sheet.SetInteger(Shader.PropertyToID(name), value);
+        public void SetInteger(int nameID, int value) => sheet.SetInteger(nameID, value);
+        public int GetInteger(string name) => sheet.GetInteger(Shader.PropertyToID(name));
+        public int GetInteger(int nameID) => sheet.GetInteger(nameID);
+        public void SetColor(string name, Color value) => sheet.SetColor(Shader.PropertyToID(name), value);
+        public void SetColor(int nameID, Color value) => sheet.SetColor(nameID, value);
+        public Color GetColor(string name) => sheet.GetColor(Shader.PropertyToID(name));
+        public Color GetColor(int nameID) => sheet.GetColor(nameID);
+        public void SetVector(string name, Vector4 value) => sheet.SetVector(Shader.PropertyToID(name), value);
+        public void SetVector(int nameID, Vector4 value) => sheet.SetVector(nameID, value);
+        public Vector4 GetVector(string name) => sheet.GetVector(Shader.PropertyToID(name));
+        public Vector4 GetVector(int nameID) => sheet.GetVector(nameID);
+        public void SetMatrix(string name, Matrix4x4 value) => sheet.Set(Shader.PropertyToID(name), value);
+        public void SetMatrix(int nameID, Matrix4x4 value) => sheet.Set(nameID, value);
+        public Matrix4x4 GetMatrix(string name) => sheet.GetMatrix(Shader.PropertyToID(name));
+        public Matrix4x4 GetMatrix(int nameID) => sheet.GetMatrix(nameID);
+        public void SetTexture(string name, Texture value) => sheet.Set(Shader.PropertyToID(name), value);
+        public void SetTexture(int nameID, Texture value) => sheet.Set(nameID, value);
+        public Texture GetTexture(string name) => sheet.Get<Texture>(Shader.PropertyToID(name));
+        public Texture GetTexture(int nameID) => sheet.Get<Texture>(nameID);
+        public void SetBuffer(string name, GraphicsBuffer value) => sheet.Set(Shader.PropertyToID(name), value);
+        public void SetBuffer(int nameID, GraphicsBuffer value) => sheet.Set(nameID, value);
+        public void SetBuffer(string name, ComputeBuffer value) => sheet.Set(Shader.PropertyToID(name), value);
+        public void SetBuffer(int nameID, ComputeBuffer value) => sheet.Set(nameID, value);
+        public GraphicsBuffer GetBuffer(string name) => sheet.Get<GraphicsBuffer>(Shader.PropertyToID(name));
+        public GraphicsBuffer GetBuffer(int nameID) => sheet.Get<GraphicsBuffer>(nameID);
+        public void SetFloatArray(string name, float[] values) => sheet.SetArray(Shader.PropertyToID(name), values);
+        public void SetFloatArray(int nameID, float[] values) => sheet.SetArray(nameID, values);
+        public void SetFloatArray(string name, List<float> values) => sheet.SetArray(Shader.PropertyToID(name), values);
+        public void SetFloatArray(int nameID, List<float> values) => sheet.SetArray(nameID, values);
+        public float[] GetFloatArray(string name) => sheet.GetArray<float>(Shader.PropertyToID(name));
+        public float[] GetFloatArray(int nameID) => sheet.GetArray<float>(nameID);
+        public void SetVectorArray(string name, Vector4[] values) => sheet.SetArray(Shader.PropertyToID(name), values);
+        public void SetVectorArray(int nameID, Vector4[] values) => sheet.SetArray(nameID, values);
+        public void SetVectorArray(string name, List<Vector4> values) => sheet.SetArray(Shader.PropertyToID(name), values);
+        public void SetVectorArray(int nameID, List<Vector4> values) => sheet.SetArray(nameID, values);
+        public Vector4[] GetVectorArray(string name) => sheet.GetArray<Vector4>(Shader.PropertyToID(name));
+        public Vector4[] GetVectorArray(int nameID) => sheet.GetArray<Vector4>(nameID);
+        public void GetVectorArray(string name, List<Vector4> values) => sheet.GetArray(Shader.PropertyToID(name), values);
+        public void GetVectorArray(int nameID, List<Vector4> values) => sheet.GetArray(nameID, values);
+        public void SetMatrixArray(string name, Matrix4x4[] values) => sheet.SetArray(Shader.PropertyToID(name), values);
+        public void SetMatrixArray(int nameID, Matrix4x4[] values) => sheet.SetArray(nameID, values);
+        public void SetMatrixArray(string name, List<Matrix4x4> values) => sheet.SetArray(Shader.PropertyToID(name), values);
+        public void SetMatrixArray(int nameID, List<Matrix4x4> values) => sheet.SetArray(nameID, values);
+        public Matrix4x4[] GetMatrixArray(string name) => sheet.GetArray<Matrix4x4>(Shader.PropertyToID(name));
+        public Matrix4x4[] GetMatrixArray(int nameID) => sheet.GetArray<Matrix4x4>(nameID);
+    }
+}

@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using MiraRo.Serialization;
+using UnityEngine;
+using Xunit;
+
+namespace MiraRo.Tests
+{
+    public class SaveFormatTests
+    {
+        private class Saved : MonoBehaviour, ISerializable
+        {
+            [Persistent] public float speed;
+            [Persistent] private int count;
+            [Persistent("where")] public Vector3 position;
+            [Persistent] public Quaternion Rotation { get; set; }
+            [Persistent] public bool[] flags;
+            public float notSaved;
+            public string extra;
+
+            public int Count { get => count; set => count = value; }
+            public void Save(DataContainer data) => data.Add("extra", extra);
+            public void Load(DataContainer data) => extra = data.Get<string>("extra");
+        }
+
+        [Fact]
+        public void EveryStructTagSurvivesJson()
+        {
+            var data = new DataContainer();
+            data.Add("v2", new Vector2(1, 2));
+            data.Add("v3", new Vector3(1, 2, 3));
+            data.Add("v4", new Vector4(1, 2, 3, 4));
+            data.Add("q", new Quaternion(0, 0.6f, 0, 0.8f));
+            data.Add("r", new Rect(1, 2, 3, 4));
+            data.Add("v2i", new Vector2Int(5, 6));
+            data.Add("v3i", new Vector3Int(7, 8, 9));
+            data.Add("c", new Color(0.1f, 0.2f, 0.3f, 0.4f));
+            data.Add("c32", new Color32(10, 20, 30, 40));
+            data.Add("f", 1.5f);
+            data.Add("s", "text");
+            data.CreateContainer("inner").Add("b", true);
+
+            string json = DataSerializer.ToJson(data);
+            Assert.Contains("\"type\": \"vec3\"", json);
+            var back = DataSerializer.FromJson(json);
+
+            Assert.Equal(new Vector2(1, 2), back.Get<Vector2>("v2"));
+            Assert.Equal(new Vector3(1, 2, 3), back.Get<Vector3>("v3"));
+            Assert.Equal(new Vector4(1, 2, 3, 4), back.Get<Vector4>("v4"));
+            Assert.Equal(new Quaternion(0, 0.6f, 0, 0.8f), back.Get<Quaternion>("q"));
+            Assert.Equal(new Rect(1, 2, 3, 4), back.Get<Rect>("r"));
+            Assert.Equal(new Vector2Int(5, 6), back.Get<Vector2Int>("v2i"));
+            Assert.Equal(new Vector3Int(7, 8, 9), back.Get<Vector3Int>("v3i"));
+            Assert.Equal(new Color(0.1f, 0.2f, 0.3f, 0.4f), back.Get<Color>("c"));
+            Assert.Equal(new Color32(10, 20, 30, 40), back.Get<Color32>("c32"));
+            Assert.Equal(1.5f, back.Get<float>("f"));
+            Assert.Equal("text", back.Get<string>("s"));
+            Assert.True(back.GetContainer("inner").Get<bool>("b"));
+            Assert.True(DataContainer.Compare(data, back));
+        }
+
+        [Fact]
+        public void PersistentMembersRoundTripAndOthersAreLeft()
+        {
+            TestHost.Boot();
+            var source = new GameObject("saved").AddComponent<Saved>();
+            source.speed = 3.5f;
+            source.Count = 7;
+            source.position = new Vector3(1, 2, 3);
+            source.Rotation = Quaternion.Euler(0, 90, 0);
+            source.flags = new[] { true, false };
+            source.notSaved = 9;
+            source.extra = "kept";
+
+            string json = DataSerializer.ToJson(SerializationUtility.SaveAll(source));
+            Assert.Contains("where", json);
+
+            var target = new GameObject("loaded").AddComponent<Saved>();
+            SerializationUtility.LoadAll(target, DataSerializer.FromJson(json));
+
+            Assert.Equal(3.5f, target.speed);
+            Assert.Equal(7, target.Count);
+            Assert.Equal(new Vector3(1, 2, 3), target.position);
+            Assert.Equal(Quaternion.Euler(0, 90, 0), target.Rotation);
+            Assert.Equal(new[] { true, false }, target.flags);
+            Assert.Equal(0, target.notSaved);
+            Assert.Equal("kept", target.extra);
+        }
+
+        [Fact]
+        public void AddingAKeyTwiceThrowsAndSetReplaces()
+        {
+            var data = new DataContainer();
+            data.Add("a", 1);
+            Assert.Throws<System.ArgumentException>(() => data.Add("a", 2));
+            data.Set("a", 3);
+            Assert.Equal(3, data.Get<int>("a"));
+            Assert.Null(DataSerializer.FromJson("  "));
+            Assert.Throws<System.ArgumentException>(() => DataSerializer.FromJson("[1,2]"));
+        }
+    }
+}
