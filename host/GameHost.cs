@@ -14,6 +14,8 @@ using UnityEngine.UI;
 
 namespace MiraRo.Host
 {
+    using Button = UnityEngine.UI.Button;
+
     /// <summary>
     /// Does the engine's part for a built game: boots the engine stand-in with the game's scenes, runs frames and
     /// turns commands (keys, mouse, clicks, screen) into input. Tests drive the game through it as the command line does.

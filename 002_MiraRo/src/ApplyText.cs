@@ -16,7 +16,7 @@ namespace MiraRo
         /// A character's index in this string is the value passed to the shader. Characters not
         /// found here are dropped.
         /// </summary>
-        const string positions = "$!\"#$%&'()*+,-./0123456789:;<=>?@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]^_`abcdefghijklmnopqrstuvwxyz{|}~";
+        const string positions = "\0!\"#$%&'()*+,-./0123456789:;<=>?@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]^_`abcdefghijklmnopqrstuvwxyz{|}~";
 
         private void Start()
         {

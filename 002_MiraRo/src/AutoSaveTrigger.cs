@@ -1,3 +1,4 @@
+using MiraRo;
 using MiraRo.Serialization;
 using UnityEngine;
 

@@ -2,14 +2,6 @@ using System.Linq;
 using UnityEngine;
 
 namespace MiraRo {
-    public interface IRepairable {
-        /// <summary>
-        /// Receives an amount scaled per frame; the returned value controls whether torch particles
-        /// play.
-        /// </summary>
-        bool OnRepair(float efficiency);
-    }
-
     public class BlowTorch : Prop, IPropInteractions {
         [SerializeField] private float repairRate = 0.1f;
         [SerializeField] private ParticleSystem particles;
@@ -70,6 +62,9 @@ namespace MiraRo {
             return false;
         }
 
+        // A release after the drop never reaches the torch, so the press ends with the drop.
+        protected override void OnDrop(Players.PlayerInteractionModule holder) => blowTorchPressed = false;
+
         public bool OnSecondaryInputPressed() {
             return false;
         }
@@ -81,8 +76,7 @@ namespace MiraRo {
         void Update() {
             bool repairFound = false;
 
-            // Repairs run only while held and the primary input is down; the press flag is never
-            // cleared on drop.
+            // Repairs run only while held and the primary input is down.
             if (IsHeld && blowTorchPressed) {
                 var repairable = GetRepairable();
                 if (repairable != null) {

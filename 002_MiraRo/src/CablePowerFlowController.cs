@@ -39,7 +39,7 @@ namespace MiraRo
                 || this.controlMode == ControlMode.PowerStorage)
             {
                 // Find the vehicle the power manager belongs to
-                var vehicle = this.GetComponentInParent<VehicleInterior>().Vehicle;
+                var vehicle = this.GetComponentInParent<VehicleInterior>()?.Vehicle;
                 if (vehicle == null)
                 {
                     Debug.LogError("No vehicle found in parent hierarchy for CablePowerFlowController.");

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEssentials;
 using Object = UnityEngine.Object;
-using MiraRo.BaboonAPI;
 using MiraRo.Players;
 using MiraRo.Serialization;
 using TMPro;

@@ -398,6 +398,7 @@ namespace MiraRo
                 GUILayout.EndVertical();
             }
             GUILayout.EndArea();
+            DevConsole.OnGUI();
         }
 
         static void FlagToggle(DebugScreenInfo flag)

@@ -43,10 +43,7 @@ namespace MiraRo
             }
 
             // Create a new instance so we dont affect the base asset
-            var instance = ScriptableObject.CreateInstance<WeatherProfile>();
-            // The new instance is given default field values. It gets the control values on the
-            // next tick, and any field without a control stays at its default instead of the
-            // asset's value.
+            var instance = zone.WeatherProfile ? Instantiate(zone.WeatherProfile) : ScriptableObject.CreateInstance<WeatherProfile>();
             zone.SetWeatherProfile(instance);
         }
 

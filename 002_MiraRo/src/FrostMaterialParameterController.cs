@@ -1,4 +1,3 @@
-using SapientTemperature;
 using UnityEngine;
 using UnityEssentials;
 

@@ -34,7 +34,7 @@ namespace MiraRo
         {
             base.Start();
             
-            fracturePoints = Vehicle.Interior.GetComponentsInChildren<HullFracture>();
+            fracturePoints = Vehicle.Interior.GetComponentsInChildren<HullFracture>(true);
 
             if (hideAllFracturesOnStart)
             {
@@ -115,6 +115,8 @@ namespace MiraRo
 
         public override void Load(DataContainer data)
         {
+            base.Load(data);
+
             if (data.TryGet("activeFractures", out string input))
             {
                 // RemoveEmptyEntries makes an empty saved list load as no fractures instead of

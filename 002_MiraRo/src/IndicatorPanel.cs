@@ -1,4 +1,3 @@
-using MiraRo.World;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -10,7 +10,7 @@ namespace MiraRo
     /// <summary>
     /// Base class for holding items.
     /// </summary>
-    public abstract class ItemHolder : MonoBehaviour, IInteractive
+    public abstract class ItemHolder : MonoBehaviour, IInteractive, IHover
     {
         /// <summary>
         /// Slot filter set in the inspector. Only the first of category, type and item that is set
@@ -204,9 +204,9 @@ namespace MiraRo
             if (CheckProximityForGhost())
             {
                 var heldProp = Player.LocalInstance.GetModule<PlayerInteractionModule>().HeldProp;
-                // The ghost shows only for a held prop this slot would accept. Hover changes how
-                // it is drawn, not whether it is shown.
-                if (heldProp && AcceptsItem(heldProp.Item)) // Is a held item present and can it be placed in this slot?
+                // The ghost shows only for a held prop this slot would accept, if the hover or
+                // proximity setting for the current state allows it. Hover changes how it is drawn.
+                if (heldProp && AcceptsItem(heldProp.Item) && (isHovering ? showGhostOnHover : showProximityGhost)) // Is a held item present and can it be placed in this slot?
                 {
                     RenderGhost(heldProp, isHovering);
                 }
@@ -230,7 +230,7 @@ namespace MiraRo
             return itemRestrictions?.IsAllowed(item.definition) ?? true;
         }
 
-        public PlayerInteractionFlags HoldInteractionFlags { get; }
+        public PlayerInteractionFlags HoldInteractionFlags => PlayerInteractionFlags.All;
         /// <summary>
         /// Coroutine that moves the prop in local space to its end location. The rotation snaps at
         /// once and only the position is animated.

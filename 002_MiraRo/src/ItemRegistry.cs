@@ -100,7 +100,7 @@ namespace MiraRo
             foreach (var item in definitions)
             {
                 // Unlike the loop above, this does not skip null entries.
-                item.Validate(out var errors, out var warnings);
+                item.Validate(out var warnings, out var errors);
                 if (errors)
                     errorAssetCount++;
                 if (warnings)

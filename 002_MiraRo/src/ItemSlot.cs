@@ -56,7 +56,7 @@ namespace MiraRo
         {
             // Place needs an empty slot and a held prop. Pick-up needs a filled slot and empty
             // hands.
-            if (!HasProp && (args.interactor.itemHandling.HeldProp != null) && validPlayerInteractions.HasFlag(ValidInteractions.Place))
+            if (!HasProp && (args.interactor.itemHandling.HeldProp != null) && validPlayerInteractions.HasFlag(ValidInteractions.Place) && AcceptsItem(args.interactor.itemHandling.HeldProp.Item))
                 return InteractionType.Place;
             else if (HasProp && args.interactor.itemHandling.HeldProp == null && validPlayerInteractions.HasFlag(ValidInteractions.Remove))
                 return InteractionType.PickUp;
@@ -76,8 +76,6 @@ namespace MiraRo
                 PlaceProp(p);
                 if (deleteWhenPlacing)
                 {
-                    // DestroyPlacedProp clears the field directly, so ContentChanged does not fire
-                    // for the removal and the collider state stays as the placement left it.
                     DestroyPlacedProp();
                 }
             }
@@ -116,7 +114,7 @@ namespace MiraRo
         {
             // Requires a placed prop, since it dereferences the field without a null check.
             Destroy(prop.gameObject);
-            prop = null;
+            Prop = null;
         }
 
         public override void InteractEnd(Player player) { }
@@ -131,16 +129,10 @@ namespace MiraRo
 
         protected override void RenderGhost(Prop p, bool hover)
         {
+            if (HasProp)
+                return;
+
             var matrix = transform.localToWorldMatrix * AlignTransformWithSlot(p.transform, p.Bounds).ToMatrix();
-
-            if (groundedPlacement)
-            {
-                // This adds the ground lift that AlignTransformWithSlot already applied, so
-                // grounded ghosts are offset twice.
-                Vector3 translatedGroundProjection = Vector3.up * (-p.Bounds.min.y * p.transform.localScale.y);
-
-                matrix = matrix * Matrix4x4.Translate(translatedGroundProjection);
-            }
 
             p.Item.definition.RenderGhost(matrix, hover);
         }
@@ -241,7 +233,7 @@ namespace MiraRo
                 if (p)
                 {
                     var matrix = AlignTransformWithSlot(p.transform, p.Bounds).ToMatrix();
-                    gizmoItem.DrawPrefabGizmo(matrix, groundedPlacement);
+                    gizmoItem.DrawPrefabGizmo(matrix);
                 }
             }
             else

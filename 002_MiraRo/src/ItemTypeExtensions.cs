@@ -17,8 +17,9 @@ namespace MiraRo
                     return ItemCategory.Part;
                 case ItemType.Debug: 
                     return ItemCategory.Debug;
-                // Any type not listed, including ones added later, falls into Other.
-                default: return ItemCategory.Other;
+                // Any other type whose value is a category's (Tool, Decoration...) falls into that
+                // category; the rest, including ones added later, fall into Other.
+                default: return System.Enum.IsDefined(typeof(ItemCategory), (int)type) ? (ItemCategory)type : ItemCategory.Other;
             }
         }
     }

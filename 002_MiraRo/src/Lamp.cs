@@ -17,6 +17,10 @@ namespace MiraRo
             Off = 0,
             On = 1,
             Blinking = 2,
+            Pending = 3,
+            Error = 4,
+            Dim = 5,
+            Unpowered = 6,
         }
 
         [Serializable]
@@ -54,6 +58,9 @@ namespace MiraRo
         [SerializeField] private Color activeLightTint = Color.white;
         [SerializeField, ShowIf(nameof(hasBlinkingState))] private Color blinkLightTint = Color.white;
         [SerializeField, ShowIf(nameof(hasBlinkingState)), Suffix("sec")] private Vector2 blinkDuration = new Vector2(.25f, .25f);
+        [SerializeField, Range(0, 1)] private float dimBrightness = 0.25f;
+        [SerializeField] private Color pendingLightTint = Color.yellow;
+        [SerializeField] private Color errorLightTint = Color.red;
 
         [Space]
         [SerializeField] private NullableInt powerConsumption = new NullableInt(false, 0);
@@ -138,12 +145,26 @@ namespace MiraRo
                 {
                     IsOn = true;
                 }
-                else if (CurrentState == State.Blinking)
+                else if (CurrentState == State.Dim)
                 {
+                    // Lit steadily in the active tint, scaled down by dimBrightness.
+                    IsOn = true;
+                    lightColor *= dimBrightness;
+                }
+                else if (CurrentState == State.Error)
+                {
+                    IsOn = true;
+                    lightColor = errorLightTint;
+                }
+                else if (CurrentState != State.Off)
+                {
+                    // Blinking, Pending and Unpowered share the blink cycle and differ in tint.
                     // With blinkDuration (0.25, 0.25), the lamp is lit for 0.25 s of every 0.5 s
                     // cycle, starting lit when the state changes.
                     IsOn = (Mathf.Repeat(stateTime, blinkDuration.Sum()) < blinkDuration.x);
-                    lightColor = blinkLightTint;
+                    lightColor = CurrentState == State.Blinking ? blinkLightTint
+                        : CurrentState == State.Pending ? pendingLightTint
+                        : errorLightTint;
                 }
             }
 

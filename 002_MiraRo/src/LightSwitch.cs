@@ -47,9 +47,9 @@ public class LightSwitch : MonoBehaviour
                 control.ValueChanged += OnControlValueChanged;
         }
 
-        // Sets the initial lamp state from the control, or off when there is no control, but does
-        // not set the active flag.
-        UpdateLampStates(control ? control.ReadValue() : 0);
+        // Sets the initial lamp state and the active flag from the control, or off when there is
+        // no control.
+        UpdateLampStates(lampsActive = control ? control.ReadValue() : 0);
     }
 
     void Update()

@@ -65,6 +65,8 @@ namespace MiraRo
             lastOnState = map.NavHasPower;
         }
 
+        private void OnDestroy() => TickSystem.LowTick -= LowTickUpdate;
+
         private void LowTickUpdate()
         {
             // Both lamps follow the Navigation breaker directly. When powered, they show On for an

@@ -51,10 +51,9 @@ namespace MiraRo
         {
             if (node == null)
                 throw new System.NullReferenceException();
-            // The connection check only starts once two nodes are present, so the second node is
-            // never checked against the first. A rejected node is logged and dropped, leaving the
-            // path shorter without an exception.
-            if (checkValidConnection && NodeCount > 1 && !node.ConnectsTo(EndNode))
+            // Every node after the first is checked against the current end node. A rejected node
+            // is logged and dropped, leaving the path shorter without an exception.
+            if (checkValidConnection && NodeCount > 0 && !node.ConnectsTo(EndNode))
             {
                 Debug.LogError("Attempted to add a disconnected path node to a path.");
                 return;

@@ -381,6 +381,7 @@ namespace MiraRo {
             if (data.TryGetContainer("lockedPath", out DataContainer container)) {
                 NavPath path = NavPath.Deserialize(container);
                 lockedPath = path;
+                LockedPathChanged?.Invoke(lockedPath);
             }
             if (data.TryGet("discoveredNodes", out string nodeIds)) {
                 foreach (string id in nodeIds.Split(",", StringSplitOptions.RemoveEmptyEntries)) {
@@ -445,7 +446,7 @@ namespace MiraRo {
                 
                 compositor.WaypointMarker(
                     pathNode.Position.ToVector2(), 
-                    highlight: pathNodeIncludedInLockedPath);
+                    false, isHighlighted: pathNodeIncludedInLockedPath);
             }
 
             foreach (PathConnection pathConnection in discoveredConnections) {
@@ -453,7 +454,7 @@ namespace MiraRo {
                 
                 compositor.WaypointPath(
                     pathConnection, 
-                    highlight: pathConnectionIncludedInLockedPath);
+                    false, isHighlighted: pathConnectionIncludedInLockedPath);
             }
             
             // Without a locked path, an X is drawn at the map origin with a "NO ROUTE SET" label.

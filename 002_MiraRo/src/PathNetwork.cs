@@ -79,7 +79,7 @@ namespace MiraRo
         /// reachable through checkpoints that have not been discovered.</remarks>
         /// <param name="start">The starting checkpoint node from which to traverse and discover available paths in the network.</param>
         /// <param name="nodes">The list that will be populated with all nodes reachable from the specified checkpoint.</param>
-        public void DiscoverAvailablePathsFromCheckpoint(PathNode start, List<PathNode> nodes, List<CheckpointNode> checkpoints)
+        public void DiscoverAvailablePathsFromCheckpoint(PathNode start, List<PathNode> nodes, List<CheckpointNode> checkpoints = null)
         {
             // The start is added first so the traversal never returns to it.
             nodes.Add(start);
@@ -120,18 +120,14 @@ namespace MiraRo
 
         public void DrawPathNetwork(MapGraphicsCompositor compositor)
         {
-            // The cached connection list is emptied before drawing, so the loop below draws no
-            // connections after this call.
-            uniqueConnections.Clear();
-
             foreach (var node in nodes)
             {
                 if (!node) continue;
-                compositor.PathNode(node);
+                compositor.PathNode(node, false, false);
             }
 
             foreach (var connection in uniqueConnections)
-                compositor.WaypointPath(connection.a, connection.b);
+                compositor.WaypointPath(connection.a, connection.b, false, false);
         }
     }
 }

@@ -42,8 +42,8 @@ namespace MiraRo {
             // With no local player, distance is measured from the world origin.
             Vector3 playerPos = Player.LocalInstance ? Player.LocalInstance.CenterPoint : Vector3.zero;
             // The largest axis component gives a box-shaped zone matching the cube gizmos; e.g. an
-            // offset of (3, -8, 2) yields 3, not 8.
-            float dist = (transform.position - playerPos).Max();
+            // offset of (3, -8, 2) yields 8.
+            float dist = Vector3.Max(transform.position - playerPos, playerPos - transform.position).Max();
             // Zones are tested nearest first, so their distances must increase from zone 1 to zone
             // 3; beyond zone 3 the probe never refreshes.
             if (dist < updateZone1.distance) {

@@ -147,7 +147,7 @@ namespace MiraRo
                 // handle the opposite way.
                 Vector3 eulerAngles = handleAxis.GetDirectionVector() * -rotationRange.Lerp(childStep);
                 if(tween)
-                    handle.TweenLocalRotation(eulerAngles, tweenDuration, boost: true).SetEase(tweenEase);
+                    handle.TweenLocalRotation(eulerAngles, tweenDuration).SetEase(tweenEase);
                 else
                     handle.localEulerAngles = eulerAngles;
             }
@@ -161,7 +161,7 @@ namespace MiraRo
                     // offset added at the end of the last tween does not build up.
                     Vector3 pos =  Vector3.Lerp(minHandlePosition, maxHandlePosition, lastState / (stateCount - 1f));
                     handle.localPosition = pos;
-                    handle.TweenLocalPosition(position, tweenDuration, boost: true)
+                    handle.TweenLocalPosition(position, tweenDuration)
                         .SetEase(tweenEase)
                         .Callback(() =>
                         {

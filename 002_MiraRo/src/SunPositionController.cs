@@ -71,7 +71,7 @@ namespace MiraRo
             // example, month 2 with day 31 becomes 29, because 2000 is a leap year.
             int safeDay = Mathf.Clamp(day, 1, DateTime.DaysInMonth(2000, safeMonth));
             // The year is fixed, so only month, day and time of day move the sun.
-            SunPosition.CalculateSunPosition(new System.DateTime(2000, safeMonth, safeDay).AddHours(time.NormalizedDayTime * 24f),
+            SunPosition.CalculateSunPosition(new System.DateTime(2000, safeMonth, safeDay, 0, 0, 0, DateTimeKind.Utc).AddHours(time.NormalizedDayTime * 24f),
                 latitude, longitude, out var azimuth, out var elevation);
 
             // Elevation becomes pitch and azimuth plus 180° becomes yaw, so the light points away

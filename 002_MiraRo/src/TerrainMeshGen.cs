@@ -97,7 +97,7 @@ namespace MiraRo
 
             // Cleared before release so no released texture is left active.
             RenderTexture.active = null;
-            rt.Release();
+            RenderTexture.ReleaseTemporary(rt);
 
             GetComponent<MeshFilter>().mesh = mesh;
         }

@@ -6,12 +6,12 @@ namespace MiraRo
 {
     public class UIButtonSounds : MonoBehaviour, IPointerEnterHandler
     {
-        private Button button;
+        private UnityEngine.UI.Button button;
 
         private void Awake()
         {
             // Requires a Button on the same object, because the click listener is added here.
-            button = GetComponent<Button>();
+            button = GetComponent<UnityEngine.UI.Button>();
             button.onClick.AddListener(OnClick);
         }
 

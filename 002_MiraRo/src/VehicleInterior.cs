@@ -207,7 +207,7 @@ namespace MiraRo
 
                 if (cameraShakeSource)
                 {
-                    float value = Extensions.Abs(vehicle.ForwardVelocity);
+                    float value = UnityEssentials.Extensions.Abs(vehicle.ForwardVelocity);
                     // The larger of the one-shot animation and the speed-based shake is used, so
                     // they never add together. Speed maps to 0..1 across 2..10 m/s.
                     float strength = Mathf.Max(animStrength, cameraShakeVelocityRange.InverseLerp(value)) * cameraShakeAmount;

@@ -28,6 +28,7 @@ namespace MiraRo {
             // but keep their Volume.
             if (Instances.GetValueOrDefault(type) != null) {
                 Debug.LogError($"Multiple instances of VolumeSingleton with type {type} found, destroying duplicate.");
+                type = Type.None;
                 Destroy(this);
                 return;
             }
@@ -35,8 +36,7 @@ namespace MiraRo {
         }
 
         private void OnDestroy() {
-            // A duplicate removes the entry for its kind here, even though it never registered,
-            // which also unregisters the original.
+            // A duplicate was set to None before its destroy, so it leaves the original's entry.
             Instances.Remove(type);
         }
 

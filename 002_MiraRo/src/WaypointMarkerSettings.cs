@@ -31,7 +31,7 @@ namespace MiraRo
         [ShowIf(nameof(HasLabel))][SerializeField]
         public float labelSize = 0.1f;
 
-        public void Draw(MapGraphicsCompositor compositor, PathNode node)
+        public void Draw(MapGraphicsCompositor compositor, Component node)
         {
             // Skips drawing when the vehicle has no NavigationSystem; Vehicle.Instance must exist.
             if (Vehicle.Instance.GetModule<NavigationSystem>() == null)

@@ -1,4 +1,6 @@
 using UnityEngine;
+using UnityEngine.Rendering.HighDefinition;
+using static MiraRo.Host.Scenes.SceneKit;
 
 namespace MiraRo.Host.Scenes
 {
@@ -11,7 +13,25 @@ namespace MiraRo.Host.Scenes
 
         public static void Build()
         {
-            new GameObject(Name);
+            var world = Object(Name);
+            BuildClock(world.transform);
+        }
+
+        /// <summary>
+        /// The world clock, the sun that follows it and a wall clock.
+        /// </summary>
+        private static void BuildClock(Transform world)
+        {
+            var time = Object("World Time", world);
+            Add<WorldTimeController>(time);
+
+            var sun = Object("Sun", world);
+            var light = Add<Light>(sun, ("type", LightType.Directional));
+            Add<HDAdditionalLightData>(sun);
+            Add<SunPositionController>(time, ("sunLight", light));
+
+            var clock = Object("Clock", world, new Vector3(0, 2, 5));
+            Add<Clock>(clock, ("hourHand", Object("Hour Hand", clock.transform).transform), ("minuteHand", Object("Minute Hand", clock.transform).transform));
         }
     }
 }

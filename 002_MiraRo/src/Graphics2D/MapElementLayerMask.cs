@@ -18,5 +18,6 @@ namespace MiraRo.Graphics2D
         UserMarkers = 1 << 5,
         ProximityMapOnly = 1 << 6,
         OverviewMapOnly = 1 << 7,
+        Everything = ~0,
     }
 }

@@ -1,4 +1,3 @@
-using MiraRo.GlobalCache;
 using UnityEngine;
 using UnityEssentials;
 
@@ -69,8 +68,7 @@ namespace MiraRo.Graphics2D
             // Draw each point.
             for (int i = 0; i < transform.childCount; i++)
             {
-                // This is null when no custom size is set. Weight offset 3 still applies either
-                // way.
+                // This is null when no custom size is set.
                 Size? singleSize = customPointSize.HasValue ? Size.Pixels(customPointSize.Value) : null;
                 compositor.WaypointMarker
                     (
@@ -78,9 +76,7 @@ namespace MiraRo.Graphics2D
                         state == State.Active,
                         state == State.Highlighted,
                         customPointShape,
-                        singleSize,
-                        // Make waypoint slightly larger than standard points:
-                        weightOffset: 3
+                        singleSize
                     );
             }
 

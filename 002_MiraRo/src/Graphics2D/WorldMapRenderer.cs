@@ -1,7 +1,5 @@
-using MiraRo.GlobalCache;
 using MiraRo.Graphics2D.MapFeatures;
 using MiraRo.Serialization;
-using Essentials.Composition;
 using System;
 using UnityEngine;
 using UnityEssentials;
@@ -207,7 +205,7 @@ namespace MiraRo.Graphics2D
                             compositor.TextGrid.WriteCentered("Nav Startup", compositor.Color);
                         }
                         compositor.TextGrid.SetCursorTo(TextAnchor.LowerCenter, 0, 1);
-                        compositor.TextGrid.WriteCentered(TextGridLayer.BuildProgressBar(StartupProgress), compositor.Color);
+                        compositor.TextGrid.WriteCentered(TextGridLayer.BuildProgressBar(StartupProgress, compositor.TextGrid.characterCounts.x), compositor.Color);
                         compositor.TextGrid.SetCursorTo(TextAnchor.LowerCenter, 1, 0);
                         // Rounds down to 4% steps. Example: 0.37 gives (int)9.25 = 9, so the text
                         // shows "36%".
@@ -260,7 +258,7 @@ namespace MiraRo.Graphics2D
             // The offset is multiplied by 2 * range before scaling. Example: centerOffset 0.1 with
             // range 200 gives 40 m, which is 0.1 on screen.
             Matrix4x4 translation = Matrix4x4.Translate(centerOffset.XVY(0) * ActualRange * 2);
-            Matrix4x4 negativeTranslation = Matrix4x4.Translate(-centerOffset.XVY(0) * 2);
+            Matrix4x4 negativeTranslation = Matrix4x4.Translate(-centerOffset.XVY(0) * ActualRange * 2);
 
             // First we shift so the center is at the origin (i.e. subtraction):
             // Trans -> Rot -> Scale -> Translate

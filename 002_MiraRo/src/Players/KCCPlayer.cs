@@ -7,8 +7,6 @@ using KinematicCharacterController;
 using MiraRo.Serialization;
 using UnityEssentials;
 
-using Essentials;
-
 namespace MiraRo.Players
 {
 	/// <summary>
@@ -313,7 +311,7 @@ namespace MiraRo.Players
 			if (InteractionFlags.Check(PlayerInteractionFlags.Look))
 				MouseLook.AccumulateInput(inputLookDelta);
 
-			MouseLook.ApplyCameraRotation(doFinalApplication: false, MouseLookTransform, Time.deltaTime);
+			MouseLook.ApplyCameraRotation(applyHorizontalRotation: false, MouseLookTransform, Time.deltaTime);
 		}
 
 		protected override void LateUpdate()
@@ -358,7 +356,7 @@ namespace MiraRo.Players
 			gravityVector = customGravityProvider?.Invoke(transform.position) ?? Physics.gravity;
 
 			PlayerPreMoveEventArgs preMove = PlayerEventArgs.GetInstance<PlayerPreMoveEventArgs>().Initialize(moveSpeed, groundedControl, 0, delta);
-			InvokeModulesWithEventArgs(preMove, InvokeOnPreMove, nameof(OnPreMove));
+			InvokeModulesWithEventArgs(preMove, InvokeOnPreMove, nameof(PlayerModule.OnPreMove));
 			Vector3 airVelocity = preMove.airVelocity;
 
 			if (!preMove.Cancelled)
@@ -465,7 +463,7 @@ namespace MiraRo.Players
 			var args = PlayerEventArgs.GetInstance<PlayerApplyMovementEventArgs>().Initialize(
 				moveDir, baseVelocity, delta, oldPos,
 				inputMovement, movementSpeed, usedGravityVector);
-			InvokeModulesWithEventArgs(args, InvokeOnApplyMovement, nameof(ApplyMovementEvent));
+			InvokeModulesWithEventArgs(args, InvokeOnApplyMovement, nameof(PlayerModule.OnApplyMovement));
 			if (args.Cancelled)
 				return Vector3.zero;
 
@@ -500,7 +498,7 @@ namespace MiraRo.Players
 			// coyoteTime seconds after walking off a ledge.
 			bool actuallyGrounded = HasAnyGround || airTime < coyoteTime;
 			var testEvent = PlayerEventArgs.GetInstance<PlayerCanJumpTestEventArgs>().Initialize(actuallyGrounded && !jumping && jumpCooldown <= 0f);
-			InvokeModulesWithEventArgs(testEvent, InvokeOnCanJumpTest, nameof(CanJumpTestEvent));
+			InvokeModulesWithEventArgs(testEvent, InvokeOnCanJumpTest, nameof(PlayerModule.OnCanJumpTest));
 
 			if (!testEvent.canJump)
 				return false;
@@ -508,7 +506,7 @@ namespace MiraRo.Players
 			var jumpEvent = PlayerEventArgs.GetInstance<PlayerJumpEventArgs>().Initialize(Vector3.up, jumpSpeed);
 			jumpEvent.jumpMultiplier = 1;
 
-			InvokeModulesWithEventArgs(jumpEvent, InvokeOnBeforeJump, nameof(BeforeJumpEvent));
+			InvokeModulesWithEventArgs(jumpEvent, InvokeOnBeforeJump, nameof(PlayerModule.OnBeforeJump));
 			// The buffered press is consumed once modules have seen the jump, even if the jump is
 			// then cancelled or too weak, so it is not retried.
 			inputJump = 0f;
@@ -536,7 +534,7 @@ namespace MiraRo.Players
 			kccMotor.ForceUnground(.1f);
 
 			PlayerLeftGroundEventArgs leftGround = PlayerEventArgs.GetInstance<PlayerLeftGroundEventArgs>().Initialize(true, jumpVel);
-			InvokeModulesWithEventArgs(leftGround, InvokeOnLeftGround, nameof(OnLeftGround));
+			InvokeModulesWithEventArgs(leftGround, InvokeOnLeftGround, nameof(PlayerModule.OnLeftGround));
 
 			jumping = true;
 			// A quarter-second cooldown keeps a buffered or repeated press from firing a second
@@ -613,7 +611,7 @@ namespace MiraRo.Players
 
 			var evtArgs = PlayerEventArgs.GetInstance<PlayerTeleportEventArgs>();
 			evtArgs.Initialize(oldPos, oldRot, transform.position, transform.rotation, seamless);
-			InvokeModulesWithEventArgs(evtArgs, InvokeOnTeleport, nameof(OnTeleport));
+			InvokeModulesWithEventArgs(evtArgs, InvokeOnTeleport, nameof(PlayerModule.OnTeleport));
 
 			// Syncs transforms so physics queries later in this frame see the new position.
 			Physics.SyncTransforms();
@@ -673,7 +671,7 @@ namespace MiraRo.Players
 					// The velocity from two ticks back is passed because the latest one has
 					// already been cut short by the ground contact.
 					var onLand = PlayerEventArgs.GetInstance<PlayerLandEventArgs>().Initialize(airTime, lastLocalVelocity2);
-					InvokeModulesWithEventArgs(onLand, _InvokeOnLand, nameof(OnLand));
+					InvokeModulesWithEventArgs(onLand, _InvokeOnLand, nameof(PlayerModule.OnLand));
 				}
 				airTime = 0;
 				jumping = false;
@@ -686,7 +684,7 @@ namespace MiraRo.Players
 			{
 				moveDir.y = 0;
 				var onLeftGround = PlayerEventArgs.GetInstance<PlayerLeftGroundEventArgs>().Initialize(false, Vector3.zero);
-				InvokeModulesWithEventArgs(onLeftGround, InvokeOnLeftGround, nameof(OnLeftGround));
+				InvokeModulesWithEventArgs(onLeftGround, InvokeOnLeftGround, nameof(PlayerModule.OnLeftGround));
 			}
 
 			previousGroundedState = GroundedState;
@@ -710,14 +708,14 @@ namespace MiraRo.Players
 		{
 			PlayerCollisionEventArgs args = PlayerEventArgs.GetInstance<PlayerCollisionEventArgs>()
 				.Initialize(hitPoint, hitCollider, CollisionSide.Ground);
-			InvokeModulesWithEventArgs(args, InvokeOnCollision, nameof(OnCollision));
+			InvokeModulesWithEventArgs(args, InvokeOnCollision, nameof(PlayerModule.OnCollision));
 		}
 
 		public void OnMovementHit(Collider hitCollider, Vector3 hitNormal, Vector3 hitPoint, ref HitStabilityReport hitStabilityReport)
 		{
 			PlayerCollisionEventArgs args = PlayerEventArgs.GetInstance<PlayerCollisionEventArgs>()
 				.Initialize(hitPoint, hitCollider, CollisionSide.Side);
-			InvokeModulesWithEventArgs(args, InvokeOnCollision, nameof(OnCollision));
+			InvokeModulesWithEventArgs(args, InvokeOnCollision, nameof(PlayerModule.OnCollision));
 		}
 
 		public void ProcessHitStabilityReport(Collider hitCollider, Vector3 hitNormal, Vector3 hitPoint, Vector3 atCharacterPosition, Quaternion atCharacterRotation, ref HitStabilityReport hitStabilityReport)

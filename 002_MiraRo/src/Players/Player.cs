@@ -68,7 +68,7 @@ namespace MiraRo.Players
         public abstract Transform MouseLookTransform { get; }
 
         public abstract PlayerGroundedStatus GroundedState { get; }
-        public bool HasAnyGround => GroundedState != PlayerGroundedStatus.None;
+        public bool HasAnyGround => GroundedState != PlayerGroundedStatus.NotGrounded;
         public bool IsFullyGrounded => GroundedState == PlayerGroundedStatus.Grounded;
 
         public abstract float StepOffset { get; set; }

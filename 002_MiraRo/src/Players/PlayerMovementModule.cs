@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using MiraRo.Audio;
 using MiraRo.Serialization;
-using TracApp;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEssentials;
@@ -701,8 +699,8 @@ namespace MiraRo.Players
 
                 if (host.player.TryGetModule(out PlayerRigAnimatorModule rigAnim))
                 {
-                    rigAnim.SetCustomAnimationClips(climbAnimation);
-                    rigAnim.SetCustomAnimationParameters(body: new float?(0.2f ), canTurn: false);
+                    rigAnim.SetCustomAnimationClips(climbAnimation, null);
+                    rigAnim.SetCustomAnimationParameters(speed: new float?(0.2f ), state: false);
 
                     var character = rigAnim.GetActiveCharacter();
 

@@ -2,9 +2,7 @@ using MiraRo.Animation;
 using MiraRo.Animation.Characters;
 using UnityEssentials;
 using UnityEngine;
-using Range = UnityEngine.RangeAttribute;
 using HideInInspector = UnityEngine.HideInInspector;
-using MiraRo.Settings;
 
 namespace MiraRo.Players
 {

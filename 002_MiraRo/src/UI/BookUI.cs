@@ -57,7 +57,8 @@ namespace MiraRo.UI
         {
             openBook = book;
 
-            ShowPage(page);
+            if (book)
+                ShowPage(page);
 
             canvasGroup.alpha = book ? 1 : 0;
             canvasGroup.blocksRaycasts = book;
@@ -115,7 +116,7 @@ namespace MiraRo.UI
                 return;
             }
 
-            currentPageIndex = Mathf.Clamp(page, 0, openBook.PageCount);
+            currentPageIndex = Mathf.Clamp(page, 0, openBook.PageCount - 1);
             UpdatePageVisuals();
         }
 

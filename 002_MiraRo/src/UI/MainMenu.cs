@@ -48,6 +48,7 @@ namespace MiraRo.UI
             settingsGroup.Hidden += UserPrefs.Save;
 
             ScreenFader.ForceFadeOut();
+            CursorLockController.AddUnlockRequest(this);
             MusicPlayer.Play(0);
         }
 

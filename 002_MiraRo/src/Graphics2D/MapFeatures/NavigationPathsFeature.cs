@@ -2,6 +2,7 @@ namespace MiraRo.Graphics2D.MapFeatures
 {
     using System;
     using UnityEngine;
+    using UnityEssentials;
     using static MiraRo.Graphics2D.DashStyleType;
 
     /// <summary>
@@ -36,7 +37,7 @@ namespace MiraRo.Graphics2D.MapFeatures
                         {
                             // Gate checkpoints advance the marker index by 1 and all other
                             // checkpoint types by 3.
-                            int checkpointindexIncrement = checkpointNode.checkpointType == CheckpointNode.Type.Gate ? 1 : 3;
+                            int checkpointindexIncrement = checkpointNode.checkpointType == CheckpointNode.CheckpointType.Normal ? 1 : 3;
                             comp.WaypointMarker(navigationSystem.LockedPath[i].Position.ToVector2(), i >= nextTargetIndex, false, null, null, checkpointindexIncrement);
                         }
                         else
@@ -91,12 +92,12 @@ namespace MiraRo.Graphics2D.MapFeatures
                 foreach (PathNode node in navigationSystem.DiscoveredNodes)
                 {
                     bool lockedPathContainsNode = navigationSystem.LockedPath?.ContainsNode(node) ?? false;
-                    comp.WaypointMarker(node.Position.ToVector2(), lockedPathContainsNode);
+                    comp.WaypointMarker(node.Position.ToVector2(), lockedPathContainsNode, false);
                 }
                 foreach (PathConnection connection in navigationSystem.DiscoveredConnections)
                 {
                     bool lockedPathContainsConnection = navigationSystem.LockedPath?.ContainsConnection(connection) ?? false;
-                    comp.WaypointPath(connection, lockedPathContainsConnection);
+                    comp.WaypointPath(connection, lockedPathContainsConnection, false);
                 }
             }
             else
