@@ -15,6 +15,7 @@ namespace MiraRo.Host.Scenes
         {
             var world = Object(Name);
             BuildClock(world.transform);
+            WorldPlayer.Build(world.transform);
         }
 
         /// <summary>

@@ -370,6 +370,9 @@ namespace KinematicCharacterController
 
                 float travel = Mathf.Clamp(hit.distance - CollisionOffset, 0f, distance);
                 position += direction * travel;
+                // Ending the move (all but a hair of it) next to something is not running into it.
+                if (travel >= distance - 1e-3f)
+                    break;
                 remaining = direction * (distance - travel);
 
                 var stability = new HitStabilityReport();
@@ -399,14 +402,14 @@ namespace KinematicCharacterController
                 Vector3 normal = hit.normal;
                 if (stability.IsStable)
                 {
-                    if (grounded)
+                    if (grounded && !stability.LedgeDetected)
                     {
                         remaining = GetDirectionTangentToSurface(remaining, normal) * remaining.magnitude;
                         velocity = GetDirectionTangentToSurface(velocity, normal) * velocity.magnitude;
                     }
                     else
                     {
-                        // Landing: the part of the velocity that went into the ground is lost.
+                        // Landing (or touching an edge): the part of the velocity that went into it is lost.
                         remaining = Vector3.ProjectOnPlane(remaining, normal);
                         velocity = RemoveInto(velocity, normal);
                     }
@@ -525,7 +528,8 @@ namespace KinematicCharacterController
 
                 if (SweepClosest(transientPosition, transientRotation, -up, probingDistance + CollisionOffset, out RaycastHit hit))
                 {
-                    Vector3 atPosition = transientPosition - up * Mathf.Max(hit.distance - CollisionOffset, 0f);
+                    // Where the capsule rests on the hit, CollisionOffset above it.
+                    Vector3 atPosition = transientPosition - up * (hit.distance - CollisionOffset);
                     var stability = new HitStabilityReport();
                     EvaluateHitStability(hit.collider, hit.normal, hit.point, atPosition, transientRotation, FootPoint(transientPosition, transientRotation), ref stability, out RaycastHit ledgeSurface);
                     CharacterController?.ProcessHitStabilityReport(hit.collider, hit.normal, hit.point, atPosition, transientRotation, ref stability);
@@ -558,10 +562,11 @@ namespace KinematicCharacterController
         }
 
         /// <summary>
-        /// A hit is stable when its normal is within MaxStableSlopeAngle of the character's up. When
-        /// it is not, it may be the edge of a stable surface (a ledge or a step the character
-        /// stands on): the surfaces just beside the hit point are looked at, and one that is stable
-        /// and not above the feet (standingFoot) makes the hit stable. That surface is returned.
+        /// A hit is stable when its normal is within MaxStableSlopeAngle of the character's up. It
+        /// may also be the edge of a stable surface (a ledge or a step the character stands on):
+        /// the surfaces just beside the hit point are looked at, and one that is stable, is not the
+        /// hit's own surface and is not above the feet (standingFoot) makes the hit a stable ledge.
+        /// That surface is returned.
         /// </summary>
         private void EvaluateHitStability(Collider hitCollider, Vector3 hitNormal, Vector3 hitPoint, Vector3 atCharacterPosition, Quaternion atCharacterRotation, Vector3 standingFoot, ref HitStabilityReport stability, out RaycastHit ledgeSurface)
         {
@@ -579,11 +584,9 @@ namespace KinematicCharacterController
             stability.FoundOuterNormal = SurfaceBeside(hitPoint + outward * SurfaceProbeOffset, up, out RaycastHit outer);
             stability.OuterNormal = outer.normal;
 
-            if (stability.IsStable)
-                return;
-
             bool Supports(RaycastHit surface) =>
                 Vector3.Angle(up, surface.normal) <= MaxStableSlopeAngle
+                && Vector3.Angle(surface.normal, hitNormal) > 1f
                 && Vector3.Dot(surface.point - standingFoot, up) <= CollisionOffset;
 
             if (stability.FoundOuterNormal && Supports(outer))

@@ -500,7 +500,6 @@ namespace MiraRo.Players
         {
             var prop = itemHandling.HeldProp;
             itemHandling.ThrowHeldItem(forceFactor);
-            Audio.PlayOneShot("event:/Shots/PLPropDrop");
             return prop;
         }
 

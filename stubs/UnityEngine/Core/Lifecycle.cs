@@ -105,6 +105,9 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
+            // Leaving play mode: the last session's scene objects are destroyed with their OnDisable/OnDestroy.
+            foreach (var go in gameObjects.ToArray())
+                if (go.scene.IsValid() && go.transform.parent == null) DestroyNow(go);
             foreach (var go in gameObjects)
             {
                 go.destroyed = true;
