@@ -72,17 +72,22 @@ namespace MiraRo.Graphics2D
             renderTexture = new RenderTexture(resolution, resolution, 0) { name = name };
             renderTexture.Create();
 
-            // The texture reaches the screen through a property block, leaving the shared
-            // material untouched.
             if (!screenRenderer)
                 screenRenderer = GetComponent<Renderer>();
-            if (screenRenderer)
-            {
-                MaterialPropertyBlock block = new();
-                screenRenderer.GetPropertyBlock(block);
-                block.SetTexture(texturePropertyName, renderTexture);
-                screenRenderer.SetPropertyBlock(block);
-            }
+            ShowOnScreen(screenRenderer, texturePropertyName, renderTexture);
+        }
+
+        /// <summary>
+        /// The texture reaches the screen through a property block, leaving the shared material untouched.
+        /// </summary>
+        public static void ShowOnScreen(Renderer screenRenderer, string texturePropertyName, Texture texture)
+        {
+            if (!screenRenderer)
+                return;
+            MaterialPropertyBlock block = new();
+            screenRenderer.GetPropertyBlock(block);
+            block.SetTexture(texturePropertyName, texture);
+            screenRenderer.SetPropertyBlock(block);
         }
 
         protected virtual void OnDestroy()

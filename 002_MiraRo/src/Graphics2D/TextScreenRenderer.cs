@@ -113,17 +113,9 @@ namespace MiraRo.Graphics2D
             renderTexture = new RenderTexture(resolution.x, resolution.y, 0) { name = name };
             renderTexture.Create();
 
-            // The texture reaches the screen through a property block, leaving the shared
-            // material untouched.
             if (!screenRenderer)
                 screenRenderer = GetComponent<Renderer>();
-            if (screenRenderer)
-            {
-                MaterialPropertyBlock block = new();
-                screenRenderer.GetPropertyBlock(block);
-                block.SetTexture(texturePropertyName, renderTexture);
-                screenRenderer.SetPropertyBlock(block);
-            }
+            ScreenGraphicsRenderer.ShowOnScreen(screenRenderer, texturePropertyName, renderTexture);
         }
 
         protected virtual void OnDestroy()
