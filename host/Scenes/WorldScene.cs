@@ -16,6 +16,10 @@ namespace MiraRo.Host.Scenes
             var world = Object(Name);
             BuildClock(world.transform);
             WorldPlayer.Build(world.transform);
+            var vehicle = WorldVehicle.Build(world.transform);
+            WorldNavigation.Build(world.transform, vehicle);
+            WorldItems.Build(world.transform, vehicle);
+            WorldEnvironment.Build(world.transform, vehicle);
         }
 
         /// <summary>
