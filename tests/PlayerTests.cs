@@ -1,4 +1,8 @@
+using System.Linq;
+using FMODUnity;
 using KinematicCharacterController;
+using MiraRo.Animation.Characters;
+using MiraRo.Host.Scenes;
 using MiraRo.Players;
 using UnityEngine;
 using Xunit;
@@ -63,6 +67,177 @@ namespace MiraRo.Tests
             })
                 Assert.Equal("", host.Run(command));
             Assert.DoesNotContain(host.Log, line => (line.StartsWith("[Exception]") || line.StartsWith("[Error]")) && !IsRebootOfDevCommands(line));
+        }
+
+        // J15: mouse look turns the body by the look sensitivity preference; scrolling up zooms in (a narrower field of
+        // view) and down zooms back out; walking bobs the head (its animator's walk and speed parameters).
+        [Fact]
+        public void LookFollowsSensitivityZoomNarrowsTheViewAndWalkingBobsTheHead()
+        {
+            var host = TestHost.Boot("World");
+            var player = Player.LocalInstance;
+            host.Run("wait 0.5");
+            float yaw = player.transform.eulerAngles.y;
+            host.Run("look 100 0");
+            host.Run("wait 0.1");
+            float turned = Mathf.DeltaAngle(yaw, player.transform.eulerAngles.y);
+            Assert.True(turned > 1f);
+            UserPrefs.LookSensitivity.value = 2f;
+            yaw = player.transform.eulerAngles.y;
+            host.Run("look 100 0");
+            host.Run("wait 0.1");
+            Assert.Equal(2 * turned, Mathf.DeltaAngle(yaw, player.transform.eulerAngles.y), 1);
+            UserPrefs.LookSensitivity.value = 1f;
+
+            float fov = player.Camera.fieldOfView;
+            host.Run("scroll 1");
+            host.Run("wait 1");
+            Assert.True(player.Camera.fieldOfView < fov - 10);
+            host.Run("scroll -1");
+            host.Run("wait 1");
+            Assert.Equal(fov, player.Camera.fieldOfView, 0);
+
+            var head = player.Camera.GetComponentInParent<Animator>();
+            Assert.Equal(0f, head.GetFloat("speed"));
+            host.Run("down W");
+            host.Run("wait 1");
+            Assert.True(head.GetFloat("speed") > 1f);
+            host.Run("up W");
+        }
+
+        // J16: held crouch lowers the player; under the low ceiling it stays down after the key is released and stands
+        // once out. A steep slope slides the player down; jumping while standing at a ledge climbs onto it.
+        [Fact]
+        public void CrouchStaysDownUnderTheCeilingSlopesSlideAndLedgesAreClimbed()
+        {
+            var host = TestHost.Boot("World");
+            var player = Player.LocalInstance;
+            var movement = player.GetModule<PlayerMovementModule>();
+            Place(player, new Vector3(-5.3f, 0, 0), -90);
+            host.Run("down LeftCtrl");
+            host.Run("hold W 2.5");
+            host.Run("up LeftCtrl");
+            host.Run("wait 1");
+            Assert.InRange(player.transform.position.x, -9.5f, -6.5f);
+            Assert.True(movement.crouching.IsCrouching);
+            Assert.True(player.Height < WorldPlayer.CeilingUnderside);
+            host.Run("hold W 3");
+            host.Run("wait 1");
+            Assert.True(player.transform.position.x < -10.5f);
+            Assert.Equal(WorldPlayer.StandingHeight, player.Height, 2);
+
+            Place(player, WorldPlayerExtras.SlopeTop, 0);
+            Assert.Contains(Enumerable.Range(0, 30), _ => host.Run("wait 0.0167") == "" && movement.sliding.IsSliding);
+            host.Run("wait 1.5");
+            Assert.False(movement.sliding.IsSliding);
+            Assert.True(player.transform.position.y < 0.1f && player.transform.position.z > WorldPlayerExtras.SlopeTop.z + 0.5f);
+
+            Place(player, WorldPlayerExtras.LedgeFoot, 0);
+            host.Run("wait 0.5");
+            host.Run("press Space");
+            host.Run("wait 0.2");
+            Assert.True(movement.climbing.IsClimbing);
+            host.Run("wait 1.3");
+            Assert.Equal(WorldPlayerExtras.LedgeHeight, player.transform.position.y, 1);
+            Assert.True(player.transform.position.z > WorldPlayerExtras.LedgeFoot.z + 0.4f);
+        }
+
+        // J17, J19: aiming at the ladder shows its hint and outline; interacting takes the player to its top; back at the
+        // bottom it is outlined again. Holding a lever (that allows no camera axis) blocks looking until it is released.
+        [Fact]
+        public void LadderShowsHintAndOutlineAndClimbsAndAHeldLeverBlocksLooking()
+        {
+            var host = TestHost.Boot("World");
+            var player = Player.LocalInstance;
+            var interaction = player.GetModule<PlayerInteractionModule>();
+            var ladderRenderer = Object.FindObjectsByType<Ladder>(FindObjectsSortMode.None).Single().GetComponentInChildren<Renderer>();
+            Place(player, WorldPlayerExtras.LadderBottom, 0);
+            host.Run("wait 0.5");
+            Assert.Contains("[E/LeftButton] Climb", host.Run("screen"));
+            Assert.True(IsOutlined(host, ladderRenderer));
+            host.Run("press E");
+            host.Run("wait 0.2");
+            Assert.InRange(Vector3.Distance(WorldPlayerExtras.LadderTop, player.transform.position), 0f, 0.05f);
+            Assert.DoesNotContain("Climb", host.Run("screen"));
+
+            Place(player, WorldPlayerExtras.LadderBottom, 0);
+            host.Run("wait 0.5");
+            Assert.True(IsOutlined(host, ladderRenderer));
+
+            var lever = Object.FindObjectsByType<Lever>(FindObjectsSortMode.None).First(l => l.name == "Temperature Lever");
+            Place(player, new Vector3(lever.transform.position.x, 0, lever.transform.position.z + 0.8f), 180);
+            host.Run("wait 0.5");
+            Assert.Same(lever, interaction.AvailableTarget);
+            host.Run("down E");
+            host.Run("wait 0.1");
+            Assert.Same(lever, interaction.CurrentInteractingTarget);
+            float yaw = player.transform.eulerAngles.y;
+            host.Run("look 200 0");
+            host.Run("wait 0.1");
+            Assert.Equal(yaw, player.transform.eulerAngles.y, 1);
+            host.Run("up E");
+            host.Run("wait 0.1");
+            host.Run("look 200 0");
+            host.Run("wait 0.1");
+            Assert.NotEqual(yaw, player.transform.eulerAngles.y, 1);
+        }
+
+        // Places the player facing the yaw. TeleportTo turns the player about the world's origin, not about the player
+        // (KCCPlayer.cs:578; the game only teleports without turning), so the turn is made at the origin.
+        private static void Place(Player player, Vector3 position, float yaw)
+        {
+            player.TeleportTo(Vector3.zero, player.transform.eulerAngles);
+            player.TeleportTo(Vector3.zero, new Vector3(0, yaw, 0));
+            player.TeleportTo(position, new Vector3(0, yaw, 0));
+        }
+
+        // The aimed target is outlined from the fixed step, so a frame without one shows no outline: look a few frames.
+        private static bool IsOutlined(MiraRo.Host.GameHost host, Renderer renderer) =>
+            Enumerable.Range(0, 3).Any(_ => host.Run("wait 0.0167") == "" && OutlineRenderer.outlinedRenderers.Any(o => o.renderer == renderer));
+
+        // J22: the flashlight key toggles the light, with its on and off sounds.
+        [Fact]
+        public void FlashlightTogglesWithASound()
+        {
+            var host = TestHost.Boot("World");
+            var light = Player.LocalInstance.GetComponentInChildren<PlayerFlashlight>().GetComponent<Light>();
+            host.Run("wait 1");
+            host.Run("press F");
+            Assert.True(light.enabled);
+            Assert.Equal("event:/Shots/PLFlashlightOn", FmodDevice.OneShots.Last().Path);
+            host.Run("press F");
+            Assert.False(light.enabled);
+            Assert.Equal("event:/Shots/PLFlashlightOff", FmodDevice.OneShots.Last().Path);
+        }
+
+        // J23: jumping and landing play their step sounds with the ground's material (snow on the ground, metal on the
+        // ladder's platform); the body animator follows the movement. Footsteps come from the walk animation's foot-IK
+        // curves, which the stand-in animator (no clips) never moves, so no walk step is heard.
+        [Fact]
+        public void JumpAndLandSoundsFollowTheGroundMaterialAndTheBodyAnimatorFollowsMovement()
+        {
+            var host = TestHost.Boot("World");
+            var player = Player.LocalInstance;
+            host.Run("wait 1");
+            host.Run("press Space");
+            host.Run("wait 1.5");
+            Assert.Equal((float)PlayerAudioModule.GroundMaterial.Snow, FmodDevice.LastInstance("event:/Shots/PLStepsJump").Parameters["Material"]);
+            Assert.Equal((float)PlayerAudioModule.GroundMaterial.Snow, FmodDevice.LastInstance("event:/Shots/PLStepsLand").Parameters["Material"]);
+
+            Place(player, WorldPlayerExtras.LadderTop + new Vector3(0, 0, 1), 0);
+            host.Run("wait 1");
+            host.Run("press Space");
+            host.Run("wait 1.5");
+            Assert.Equal((float)PlayerAudioModule.GroundMaterial.Metal, FmodDevice.LastInstance("event:/Shots/PLStepsJump").Parameters["Material"]);
+            Assert.Equal((float)PlayerAudioModule.GroundMaterial.Metal, FmodDevice.LastInstance("event:/Shots/PLStepsLand").Parameters["Material"]);
+
+            var body = player.GetComponentInChildren<CharacterAnimationController>().GetComponent<Animator>();
+            host.Run("down W");
+            host.Run("wait 1");
+            Assert.True(body.GetFloat("speed_smoothed") > 1f);
+            Assert.True(body.GetFloat("direction_z") > 0.5f);
+            host.Run("up W");
+            Assert.Null(FmodDevice.LastInstance("event:/Shots/PLStepsWalk"));
         }
 
         // DevCommandMenu.Initialize (a load hook) adds to a static dictionary that a later boot in the same test process

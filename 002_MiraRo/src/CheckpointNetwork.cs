@@ -47,6 +47,8 @@ namespace MiraRo
 
         public static void LockPath(NavPath path)
         {
+            PathStartPoint = path.StartCheckpoint;
+            PathDestinationPoint = path.EndCheckpoint;
         }
     }
 }

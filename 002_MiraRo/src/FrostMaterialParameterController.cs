@@ -26,6 +26,7 @@ namespace MiraRo
             this.propertyBlock = new MaterialPropertyBlock();
             // The first frame jumps straight to the target so objects don't visibly frost over on
             // load.
+            this.CalcTargetValue();
             this.UpdateVisuals(true);
         }
 

@@ -16,8 +16,7 @@ namespace MiraRo
 
         public InteractionType GetAvailableInteraction(CanInteractCheckEventArgs args)
         {
-            // The outline is drawn only while no player is stored. interactingPlayer is never
-            // reset, so after the first climb outlines stop.
+            // The outline is drawn only while no player is interacting.
             if (interactingPlayer == null)
             {
                 RenderOutlines();
@@ -27,6 +26,8 @@ namespace MiraRo
         }
 
         public virtual PlayerInteractionFlags HoldInteractionFlags => PlayerInteractionFlags.All;
+
+        public void InteractEnd(Player player) => interactingPlayer = null;
 
         public bool GetHandPlacement(out Vector3 position, out Quaternion rotation)
         {

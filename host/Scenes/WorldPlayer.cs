@@ -26,16 +26,25 @@ namespace MiraRo.Host.Scenes
         // Where the player stands when the scene starts, facing +Z.
         public static readonly Vector3 SpawnPoint = new Vector3(0, 0, 0);
 
+        // The ground materials the footsteps tell apart: snow outside, metal on the ladder's platform.
+        public static PhysicsMaterial Snow { get; private set; }
+        public static PhysicsMaterial Metal { get; private set; }
+
+        public const int PlayerLayer = 6;
+
         // Standing and crouched heights (the crouched one fits under the low ceiling, the standing one does not).
         public const float StandingHeight = 1.8f;
         public const float CeilingUnderside = 1.4f;
 
         public static void Build(Transform world)
         {
+            Snow = new PhysicsMaterial("Snow");
+            Metal = new PhysicsMaterial("Metal");
             BuildGround(world);
             var actions = LoadInputActions();
             BuildPlayer(world, actions);
             BuildUserInterface(world, actions);
+            WorldPlayerExtras.Build(world);
         }
 
         /// <summary>
@@ -51,7 +60,7 @@ namespace MiraRo.Host.Scenes
         {
             // The ground: a large box whose top is at y = 0, on the Default layer.
             var ground = Object("Ground", world, new Vector3(0, -0.5f, 0));
-            Add<BoxCollider>(ground, ("size", new Vector3(400, 1, 400)));
+            Add<BoxCollider>(ground, ("size", new Vector3(400, 1, 400)), ("sharedMaterial", Snow));
 
             // A wall to the right of the spawn point, beside the path walked forward.
             var wall = Object("Wall", world, new Vector3(8, 1.5f, 10));
@@ -69,6 +78,9 @@ namespace MiraRo.Host.Scenes
         {
             var player = Object(PlayerName, world, SpawnPoint);
             player.tag = "Player";
+            // Its own layer, which the ledge-climb probes leave out so that they see the world and not the capsule.
+            LayerMask.SetLayerName(PlayerLayer, "Player");
+            player.layer = PlayerLayer;
 
             // The character motor and its capsule (the capsule's bottom at the transform's origin).
             Add<CapsuleCollider>(player, ("radius", 0.35f), ("height", StandingHeight), ("center", new Vector3(0, StandingHeight / 2, 0)));
@@ -153,7 +165,10 @@ namespace MiraRo.Host.Scenes
                     new AnimatorParameterSync { sourceParameterName = "running_state", targetParameterName = "moving_state", parameterType = AnimatorParameterSync.ParameterType.Float },
                 }));
             Add<PlayerHeadAnimatorModule>(player, ("headBobIntensity", 1f));
-            Add<PlayerAudioModule>(player);
+            var materials = new UnityEssentials.Collections.SerializedDictionary<PhysicsMaterial, PlayerAudioModule.GroundMaterial>();
+            materials[Snow] = PlayerAudioModule.GroundMaterial.Snow;
+            materials[Metal] = PlayerAudioModule.GroundMaterial.Metal;
+            Add<PlayerAudioModule>(player, ("materialMappings", materials));
 
             var handTargetR = Object("Hand IK Target R", player.transform);
             var handTargetL = Object("Hand IK Target L", player.transform);
@@ -279,6 +294,13 @@ namespace MiraRo.Host.Scenes
             var deathText = Object("Text", deathObject.transform);
             deathText.AddComponent<RectTransform>();
             deathText.AddComponent<TextMeshProUGUI>().text = "You froze to death";
+            // Its button loads the last save (or reloads the scene).
+            var retry = Object("Load Last Save", deathObject.transform);
+            retry.AddComponent<RectTransform>();
+            retry.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(death.LoadLastSave);
+            var retryText = Object("Text", retry.transform);
+            retryText.AddComponent<RectTransform>();
+            retryText.AddComponent<TextMeshProUGUI>().text = "Load Last Save";
 
             var crosshair = Object("Crosshair", canvas.transform);
             crosshair.AddComponent<RectTransform>();

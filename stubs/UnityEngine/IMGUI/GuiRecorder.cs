@@ -33,6 +33,9 @@ namespace UnityEngine.StandIn
         private static Vector2 pointer;
         private static readonly List<Frame> frames = new List<Frame>();
         private static Rect lastRect;
+        // Each scroll view's content size as last drawn (by its order in the frame), which bounds its scroll position.
+        private static readonly List<Vector2> scrollContentSizes = new List<Vector2>();
+        private static int scrollViewCount;
 
         // What IMGUI drew in the last completed frame.
         public static IReadOnlyList<GuiItem> Items => lastFrame;
@@ -52,6 +55,7 @@ namespace UnityEngine.StandIn
             lastFrame = new List<GuiItem>();
             pending.Clear();
             pointer = Vector2.zero;
+            scrollContentSizes.Clear();
             frames.Clear();
             Event.current = null;
             GUI.ResetState();
@@ -63,6 +67,7 @@ namespace UnityEngine.StandIn
         internal static void BeginFrame()
         {
             recording = new List<GuiItem>();
+            scrollViewCount = 0;
             InputState.ForEachKeyPressedThisFrame(key =>
                 pending.Enqueue(new Event { type = EventType.KeyDown, keyCode = ToKeyCode(key), screenMousePosition = pointer }));
             Event.current = pending.Count > 0 ? pending.Dequeue() : new Event { type = EventType.Repaint, screenMousePosition = pointer };
@@ -117,6 +122,7 @@ namespace UnityEngine.StandIn
             public readonly List<Group> groups = new List<Group>();
             public Rect placedRect;           // for scroll views: the viewport in the parent frame
             public bool isScrollView;
+            public int scrollViewIndex;       // which scroll view of the frame, in drawing order
             public float? fixedWidth, fixedHeight;
             public Group Top => groups[groups.Count - 1];
         }
@@ -167,11 +173,18 @@ namespace UnityEngine.StandIn
             var at = NextPosition(g);
             var viewport = new Rect(at.x, at.y, width, height);
             var screenRect = new Rect(parent.origin.x + viewport.x, parent.origin.y + viewport.y, width, height);
+            int index = scrollViewCount++;
+            if (index < scrollContentSizes.Count)
+            {
+                var content = scrollContentSizes[index];
+                scrollPosition = new Vector2(Mathf.Clamp(scrollPosition.x, 0, Math.Max(0, content.x - width)), Mathf.Clamp(scrollPosition.y, 0, Math.Max(0, content.y - height)));
+            }
             var frame = new Frame
             {
                 origin = screenRect.position - scrollPosition,
                 clip = Intersect(parent.clip, screenRect),
                 isScrollView = true,
+                scrollViewIndex = index,
                 placedRect = viewport,
                 fixedWidth = w,
                 fixedHeight = h,
@@ -187,6 +200,8 @@ namespace UnityEngine.StandIn
             var frame = Current;
             var content = frame.groups[0];
             frames.RemoveAt(frames.Count - 1);
+            while (scrollContentSizes.Count <= frame.scrollViewIndex) scrollContentSizes.Add(Vector2.zero);
+            scrollContentSizes[frame.scrollViewIndex] = new Vector2(content.extent, Math.Max(0, content.cursor - Spacing));
             float width = frame.fixedWidth ?? Math.Min(frame.placedRect.width, content.extent);
             float height = frame.fixedHeight ?? Math.Min(frame.placedRect.height, Math.Max(0, content.cursor - Spacing));
             Advance(Current.Top, new Vector2(width, height));

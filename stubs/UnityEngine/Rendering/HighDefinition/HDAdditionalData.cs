@@ -35,7 +35,13 @@ namespace UnityEngine.Rendering.HighDefinition
     {
         // Rendering draws nothing, so a requested render is complete as soon as it is asked for.
         public bool wasRenderedAfterOnEnable { get; private set; }
-        public void RequestRenderNextUpdate() => wasRenderedAfterOnEnable = true;
+        // How many renders were asked for (the stand-in's record of them, as the FMOD device keeps what it played).
+        public int renderCount { get; private set; }
+        public void RequestRenderNextUpdate()
+        {
+            wasRenderedAfterOnEnable = true;
+            renderCount++;
+        }
     }
 
     public sealed class HDAdditionalReflectionData : HDProbe { }
