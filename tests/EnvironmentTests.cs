@@ -139,22 +139,18 @@ namespace MiraRo.Tests
             Assert.Equal(WorldEnvironment.ShelterTemperature, stats.EnvironmentTemperature);
         }
 
-        // J52: a timeline with the player-lock clip holds the player still while it plays, then gives control back. Nothing
-        // in the game starts a director: it is played here as the engine plays one set to play on awake.
+        // J52: the world's intro timeline, played on awake, holds the player still with its player-lock clip while it plays,
+        // then gives control back.
         [Fact]
-        public void ACutsceneLocksThePlayerWhileItPlays()
+        public void TheIntroCutsceneLocksThePlayerWhileItPlays()
         {
             var host = TestHost.Boot("World");
             var player = Player.LocalInstance;
             var director = Object.FindAnyObjectByType<PlayableDirector>();
-            host.Run("wait 0.5");
-            Assert.Equal(PlayState.Paused, director.state);
-            Assert.True(player.canControl);
-
-            director.Play();
-            Assert.False(player.canControl);
             Vector3 start = player.transform.position;
             host.Run("hold W 0.15");
+            Assert.Equal(PlayState.Playing, director.state);
+            Assert.False(player.canControl);
             Assert.Equal(start.z, player.transform.position.z, 3);
 
             host.Run("wait 0.3");

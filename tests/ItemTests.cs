@@ -23,7 +23,7 @@ namespace MiraRo.Tests
         private static GameHost Boot()
         {
             var host = TestHost.Boot("World");
-            host.Run(System.FormattableString.Invariant($"wait {WorldEnvironment.IntroLockSeconds + 0.25f}"));
+            host.Run("wait 0.25");
             return host;
         }
 

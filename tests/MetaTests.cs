@@ -13,21 +13,7 @@ namespace MiraRo.Tests
 {
     public class MetaTests
     {
-        // A game boots once per process; the dev menu keeps its command table in static fields, which a second boot in
-        // this test process would find filled (DevCommandMenu.cs:82 throws and the menu is never hooked). Each test
-        // boots as a fresh process would: with those fields as they start.
-        private static GameHost Boot()
-        {
-            var type = typeof(DevCommandMenu);
-            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
-            foreach (var name in new[] { "commands", "menuTree", "commandKeybinds" })
-            {
-                var field = type.GetField(name, flags);
-                field.SetValue(null, Activator.CreateInstance(field.FieldType));
-            }
-            type.GetField("menuOpen", flags).SetValue(null, false);
-            return TestHost.Boot("World");
-        }
+        private static GameHost Boot() => TestHost.Boot("World");
 
         private static void OpenDevMenu(GameHost host)
         {

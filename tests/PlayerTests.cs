@@ -66,7 +66,7 @@ namespace MiraRo.Tests
                 "hold A 2", "wait 60",
             })
                 Assert.Equal("", host.Run(command));
-            Assert.DoesNotContain(host.Log, line => (line.StartsWith("[Exception]") || line.StartsWith("[Error]")) && !IsRebootOfDevCommands(line));
+            Assert.DoesNotContain(host.Log, line => (line.StartsWith("[Exception]") || line.StartsWith("[Error]")));
         }
 
         // J15: mouse look turns the body by the look sensitivity preference; scrolling up zooms in (a narrower field of
@@ -239,10 +239,5 @@ namespace MiraRo.Tests
             host.Run("up W");
             Assert.Null(FmodDevice.LastInstance("event:/Shots/PLStepsWalk"));
         }
-
-        // DevCommandMenu.Initialize (a load hook) adds to a static dictionary that a later boot in the same test process
-        // does not clear (DevCommandMenu.cs:82); a single run of the game boots once and never logs it.
-        private static bool IsRebootOfDevCommands(string line) =>
-            line.StartsWith("[Exception] ArgumentException: An item with the same key has already been added. Key: ");
     }
 }

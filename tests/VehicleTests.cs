@@ -23,19 +23,10 @@ namespace MiraRo.Tests
         internal static T Find<T>(string name) where T : Component =>
             Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.InstanceID).Single(c => c.name == name);
 
-        // The world as a fresh process boots it (the dev menu's static tables as they start, see MetaTests).
         internal static GameHost Boot()
         {
-            var type = typeof(DevCommandMenu);
-            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
-            foreach (var name in new[] { "commands", "menuTree", "commandKeybinds" })
-            {
-                var field = type.GetField(name, flags);
-                field.SetValue(null, Activator.CreateInstance(field.FieldType));
-            }
-            type.GetField("menuOpen", flags).SetValue(null, false);
             var host = TestHost.Boot("World");
-            host.Run(FormattableString.Invariant($"wait {WorldEnvironment.IntroLockSeconds + 0.25f}"));
+            host.Run("wait 0.25");
             return host;
         }
 

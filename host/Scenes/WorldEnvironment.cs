@@ -124,22 +124,9 @@ namespace MiraRo.Host.Scenes
             warm.temperature = ShelterTemperature;
             Add<AmbientOcclusionVolume>(shelter, ("size", new Vector3(5, 3, 5)), ("ambientMultiplier", 0.25f));
 
-            // The vehicle's interior area and its temperature area (unless the vehicle already has them), and the box the
-            // snow is cut out of.
-            var interior = vehicle ? vehicle.transform.Find("Interior") : null;
-            if (!interior) return;
-            var area = interior.GetComponentInChildren<InteriorArea>(true)?.gameObject;
-            if (!area)
-            {
-                area = Object("Interior Area", interior, new Vector3(0, 1.25f, 0));
-                Add<AreaBox>(area, ("size", new Vector3(2.4f, 2.2f, 5f)));
-                Add<InteriorArea>(area, ("type", InteriorArea.InteriorType.Vehicle));
-                var cabin = Add<TemperatureArea>(area, ("priority", 1));
-                var vehicleInterior = interior.GetComponent<VehicleInterior>();
-                if (vehicleInterior) Set(vehicleInterior, "temperatureArea", cabin);
-            }
-            if (!interior.GetComponentInChildren<VisualEffectSDFProvider>(true))
-                Add<VisualEffectSDFProvider>(area, ("size", area.GetComponent<AreaBox>().size));
+            // The box the snow is cut out of: the vehicle's interior area.
+            var area = vehicle.transform.Find("Interior").GetComponentInChildren<InteriorArea>(true).gameObject;
+            Add<VisualEffectSDFProvider>(area, ("size", area.GetComponent<AreaBox>().size));
         }
 
         /// <summary>
@@ -147,7 +134,6 @@ namespace MiraRo.Host.Scenes
         /// </summary>
         private static void BuildTemperatureScreen(Transform root, GameObject vehicle)
         {
-            if (!vehicle || !vehicle.GetComponentInChildren<Radiator>(true)) return;
             var screen = Object("Temperature Screen", root, new Vector3(-8.5f, PanelHeight, -6.1f));
             screen.AddComponent<MeshFilter>();
             var renderer = screen.AddComponent<MeshRenderer>();
@@ -265,13 +251,10 @@ namespace MiraRo.Host.Scenes
             clip.duration = CutsceneSeconds;
 
             var cutscene = Object("Cutscene", root, new Vector3(-13, 0, -13));
-            Add<PlayableDirector>(cutscene, ("playableAsset", timeline), ("playOnAwake", false));
+            Add<PlayableDirector>(cutscene, ("playableAsset", timeline));
             cutscene.AddComponent<SerializedPlayableDirector>();
         }
 
         public const float CutsceneSeconds = 0.25f;
-
-        // Nothing holds the player at boot (the cutscene waits to be played).
-        public const float IntroLockSeconds = 0f;
     }
 }

@@ -60,7 +60,7 @@ namespace MiraRo.Host.Scenes
         {
             // The ground: a large box whose top is at y = 0, on the Default layer.
             var ground = Object("Ground", world, new Vector3(0, -0.5f, 0));
-            Add<BoxCollider>(ground, ("size", new Vector3(400, 1, 400)), ("sharedMaterial", Snow));
+            Add<BoxCollider>(ground, ("size", new Vector3(1400, 1, 1400)), ("sharedMaterial", Snow));
 
             // A wall to the right of the spawn point, beside the path walked forward.
             var wall = Object("Wall", world, new Vector3(8, 1.5f, 10));
