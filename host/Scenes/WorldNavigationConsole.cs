@@ -4,6 +4,7 @@ using MiraRo.Graphics2D.MapFeatures;
 using UnityEngine;
 using UnityEssentials;
 using static MiraRo.Host.Scenes.SceneKit;
+using static MiraRo.Host.Scenes.WorldVehicle;
 
 namespace MiraRo.Host.Scenes
 {
@@ -15,8 +16,6 @@ namespace MiraRo.Host.Scenes
         public static readonly Quaternion ConsoleRotation = Quaternion.Euler(0, -90, 0);
         public const float ScreenHeight = 1.55f;
         public const float ScreenSize = 0.5f;
-
-        private const int InteriorLayer = 9;
 
         private static void BuildConsole(Transform interior)
         {
@@ -106,31 +105,6 @@ namespace MiraRo.Host.Scenes
                 ("rightButton", MakeButton("Route Right Button", c, new Vector3(0.15f, 0.875f, 0))),
                 ("lockInButton", MakeButton("Route Lock In Button", c, new Vector3(0.3f, 0.875f, 0))),
                 ("mapRenderer", (WorldMapRenderer)null));
-        }
-
-        // A control: a small box collider the player aims at, with a part that moves.
-        private static GameObject ControlObject(string name, Transform parent, Vector3 position, Vector3 size)
-        {
-            var go = Object(name, parent, position);
-            go.layer = InteriorLayer;
-            Add<BoxCollider>(go, ("size", size));
-            return go;
-        }
-
-        private static Button MakeButton(string name, Transform parent, Vector3 position)
-        {
-            var go = ControlObject(name, parent, position, new Vector3(0.1f, 0.1f, 0.06f));
-            return Add<Button>(go, ("button", Object("Cap", go.transform).transform), ("positionPressed", 0.02f),
-                ("pressCurve", AnimationCurve.Linear(0, 0, 1, 1)), ("releaseCurve", AnimationCurve.Linear(0, 0, 1, 1)),
-                ("description", name));
-        }
-
-        private static Lamp MakeLamp(string name, Transform parent, Vector3 position)
-        {
-            var go = Object(name, parent, position);
-            var light = Add<Light>(go, ("type", LightType.Point), ("range", 1f));
-            light.enabled = false;
-            return Add<Lamp>(go, ("lightSource", light), ("hasBlinkingState", true));
         }
 
         private static SteppedLever MakeSteppedLever(string name, Transform parent, Vector3 position, int count, int state)

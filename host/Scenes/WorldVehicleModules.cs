@@ -279,7 +279,7 @@ namespace MiraRo.Host.Scenes
         }
 
         // A control's shape on a panel: at x along it, a small box collider (what the player aims at) and a handle.
-        private static GameObject ControlObject(string name, Transform panel, Vector3 position, Vector3 size)
+        internal static GameObject ControlObject(string name, Transform panel, Vector3 position, Vector3 size)
         {
             var go = Object(name, panel, position);
             go.layer = InteriorLayer;
