@@ -265,7 +265,8 @@ namespace MiraRo.Tests
             Assert.All(scrap, p => Assert.True(Vector3.Distance(p.transform.position, WorldItems.ResourceSpawnPoint) < 0.6f));
             Assert.True(marker.enabled);
 
-            // The highest piece first, from the side of the heap it lies nearest; each is thrown away once taken.
+            // The highest piece first, from the side of the heap it lies nearest; each is thrown away once taken, and has landed
+            // far off before the next is aimed at.
             while (scrap.Count > 0)
             {
                 Assert.True(marker.enabled);
@@ -280,6 +281,7 @@ namespace MiraRo.Tests
                 Assert.True(scrap.Remove(Hands.HeldProp));
                 host.Run("look 0 200");
                 host.Run("hold RightButton 0.6");
+                host.Run("wait 1");
             }
             Assert.False(marker.enabled);
         }
