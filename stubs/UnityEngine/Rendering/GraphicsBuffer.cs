@@ -36,49 +36,47 @@ namespace UnityEngine
         }
     }
 
-    public sealed class GraphicsBuffer : IDisposable
+    public sealed class GraphicsBuffer : StandIn.StoredBuffer
     {
         [Flags]
         public enum Target { Vertex = 1, Index = 2, CopySource = 4, CopyDestination = 8, Structured = 16, Raw = 32, Append = 64, Counter = 128, IndirectArguments = 256, Constant = 512 }
 
-        private BufferStore store;
-
-        public GraphicsBuffer(Target target, int count, int stride)
+        public GraphicsBuffer(Target target, int count, int stride) : base(count, stride)
         {
             this.target = target;
-            store = new BufferStore(count, stride);
         }
 
         public Target target { get; }
-        public int count => store?.count ?? 0;
-        public int stride => store?.stride ?? 0;
-        public string name { get; set; }
-        public bool IsValid() => store != null;
-        public void Release() => store = null;
-        public void Dispose() => Release();
-
-        public void SetData<T>(T[] data) where T : struct => store.Set<T>(data, 0, 0, data.Length);
-        public void SetData<T>(List<T> data) where T : struct => store.Set<T>(CollectionsMarshal.AsSpan(data), 0, 0, data.Count);
-        public void SetData<T>(T[] data, int managedBufferStartIndex, int graphicsBufferStartIndex, int count) where T : struct => store.Set<T>(data, managedBufferStartIndex, graphicsBufferStartIndex, count);
-        public void SetData<T>(List<T> data, int managedBufferStartIndex, int graphicsBufferStartIndex, int count) where T : struct => store.Set<T>(CollectionsMarshal.AsSpan(data), managedBufferStartIndex, graphicsBufferStartIndex, count);
-        public void GetData<T>(T[] data) where T : struct => store.Get<T>(data, 0, 0, data.Length);
-        public void GetData<T>(T[] data, int managedBufferStartIndex, int computeBufferStartIndex, int count) where T : struct => store.Get<T>(data, managedBufferStartIndex, computeBufferStartIndex, count);
     }
 
     public enum ComputeBufferType { Default = 0, Raw = 1, Append = 2, Counter = 4, Constant = 8, Structured = 16, IndirectArguments = 256 }
 
-    public sealed class ComputeBuffer : IDisposable
+    public sealed class ComputeBuffer : StandIn.StoredBuffer
     {
-        private BufferStore store;
-
         public ComputeBuffer(int count, int stride) : this(count, stride, ComputeBufferType.Default) { }
-        public ComputeBuffer(int count, int stride, ComputeBufferType type)
+        public ComputeBuffer(int count, int stride, ComputeBufferType type) : base(count, stride)
         {
-            store = new BufferStore(count, stride);
             this.type = type;
         }
 
         public ComputeBufferType type { get; }
+    }
+}
+
+namespace UnityEngine.StandIn
+{
+    /// <summary>
+    /// What GraphicsBuffer and ComputeBuffer share: the size, the name, release and the data calls over one store.
+    /// </summary>
+    public abstract class StoredBuffer : IDisposable
+    {
+        private BufferStore store;
+
+        private protected StoredBuffer(int count, int stride)
+        {
+            store = new BufferStore(count, stride);
+        }
+
         public int count => store?.count ?? 0;
         public int stride => store?.stride ?? 0;
         public string name { get; set; }
