@@ -183,7 +183,7 @@ namespace MiraRo.Tests
         }
 
         // J11: the console keeps what is logged, merges repeats, caps at 300, filters by type, shows one entry's details
-        // and clears.
+        // until they are closed, and clears.
         [Fact]
         public void DevConsoleKeepsMergesFiltersShowsAndClears()
         {
@@ -202,6 +202,9 @@ namespace MiraRo.Tests
             var entry = host.Run("screen").Split('\n').First(l => l.EndsWith("] a warning")).Substring("[button] ".Length);
             Assert.Equal("", host.Run("click " + entry));
             Assert.Contains("Warning - [", host.Run("screen"));
+            Assert.Equal("", host.Run("click X"));
+            Assert.DoesNotContain("Warning - [", host.Run("screen"));
+            Assert.Contains("] a warning", host.Run("screen"));
 
             host.Run("click CLEAR");
             Assert.Empty(DevConsole.log);

@@ -219,6 +219,8 @@ namespace MiraRo
 
             GUI.Label(rect, label, styles.background);
             rect.xMin = rect.xMax - 32;
+            if (GUI.Button(rect, "X", styles.logEntry))
+                selectedMessage = null;
             GUILayout.Space(4);
 
             var scrollSize = pos.height - 36;
