@@ -125,6 +125,8 @@ namespace MiraRo.Host
                         return "";
                     case "click":
                         return Click(rest.Trim('"'));
+                    case "slide":
+                        return Slide(args);
                     case "screen":
                         return Screen();
                     case "quit":
@@ -191,7 +193,23 @@ namespace MiraRo.Host
             return interactable ? "" : $"The button '{text}' is not interactable";
         }
 
-        // What IMGUI drew last frame, then the UI texts on screen.
+        // A UI Slider on screen whose object name is NAME (the words before VALUE) is set to VALUE, as a drag would.
+        private string Slide(string[] args)
+        {
+            float value = Number(args, args.Length - 1);
+            var name = string.Join(" ", args.Take(args.Length - 1));
+            if (name.Length == 0) return "Missing slider name";
+            var sliders = UnityEngine.Object.FindObjectsByType<Slider>(FindObjectsSortMode.InstanceID).Where(s => s.name == name).ToList();
+            var slider = sliders.FirstOrDefault(UiInput.CanReach);
+            if (slider == null)
+                return sliders.Count > 0 ? $"The slider '{name}' is not on screen" : $"No slider '{name}' on screen";
+            if (!UiInput.CanClick(slider)) return $"The slider '{name}' is not interactable";
+            slider.value = value;
+            RunFrames(1);
+            return "";
+        }
+
+        // What IMGUI drew last frame, then the UI texts and sliders on screen.
         private static string Screen()
         {
             var sb = new StringBuilder();
@@ -207,6 +225,9 @@ namespace MiraRo.Host
                 var kind = text.GetComponentInParent<Button>() ? "ui button" : text is TextMeshPro ? "world text" : "ui text";
                 AppendItem(sb, $"[{kind}] {text.text}");
             }
+            foreach (var slider in UnityEngine.Object.FindObjectsByType<Slider>(FindObjectsSortMode.InstanceID))
+                if (UiInput.IsShown(slider))
+                    AppendItem(sb, $"[ui slider] {slider.name} {slider.value.ToString("0.00", CultureInfo.InvariantCulture)}");
             return sb.Length == 0 ? "(nothing on screen)" : sb.ToString().TrimEnd('\n');
         }
 

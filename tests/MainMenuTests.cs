@@ -1,10 +1,8 @@
 using System.IO;
-using System.Linq;
 using FMODUnity;
 using MiraRo.Host;
 using MiraRo.Host.Scenes;
 using UnityEngine;
-using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -21,9 +19,6 @@ namespace MiraRo.Tests
             if (TransitionPlayer.IsTransitioning) host.Run("wait 3");
             return host;
         }
-
-        private static void MoveSlider(string name, float value) =>
-            Object.FindObjectsByType<UnityEngine.UI.Slider>(FindObjectsSortMode.None).Single(s => s.name == name).value = value;
 
         // J1: only the main group is visible, music state 0 plays.
         [Fact]
@@ -51,7 +46,7 @@ namespace MiraRo.Tests
             Assert.Contains("Look Sensitivity: 1.00", screen);
             Assert.DoesNotContain("Start", screen);
 
-            MoveSlider(MainMenuScene.LookSliderName, 2f);
+            Assert.Equal("", host.Run($"slide {MainMenuScene.LookSliderName} 2"));
             Assert.Equal("", host.Run("click Back"));
             host.Run("wait 0.5");
             screen = host.Run("screen");
@@ -75,8 +70,8 @@ namespace MiraRo.Tests
             string folder = Path.Combine(Path.GetTempPath(), "miraro-tests", Path.GetRandomFileName());
             var host = BootMenu(folder);
             host.Run("click Settings");
-            MoveSlider(MainMenuScene.LeverSliderName, 1.5f);
-            host.Run("wait 0.2");
+            Assert.Contains($"[ui slider] {MainMenuScene.LeverSliderName} 1.00", host.Run("screen"));
+            Assert.Equal("", host.Run($"slide {MainMenuScene.LeverSliderName} 1.5"));
             Assert.Equal(1.5f, UserPrefs.LeverSensitivity.value);
             Assert.Contains("Lever Sensitivity: 1.50", host.Run("screen"));
             host.Run("click Back");

@@ -42,8 +42,8 @@ namespace UnityEngine.StandIn
             return true;
         }
 
-        // A pointer can reach the button: shown, and every CanvasGroup above lets raycasts through.
-        public static bool CanReach(Button button)
+        // A pointer can reach the button or slider: shown, and every CanvasGroup above lets raycasts through.
+        public static bool CanReach(Selectable button)
         {
             if (!IsShown(button)) return false;
             foreach (var g in GroupsAbove(button))
@@ -51,7 +51,7 @@ namespace UnityEngine.StandIn
             return true;
         }
 
-        public static bool CanClick(Button button) => CanReach(button) && button.IsInteractable();
+        public static bool CanClick(Selectable button) => CanReach(button) && button.IsInteractable();
 
         // Queues a click for the next frame's start; false if no pointer can reach the button.
         public static bool Click(Button button)
