@@ -186,8 +186,8 @@ namespace MiraRo.Tests
         }
 
         // J45 (interactive planner): aiming at a node on the map screen and pressing E adds it (start: A, the nearest
-        // checkpoint); lock locks A > 1 > 2 > B into the unit, pressing lock again unlocks and drops B, back and reset
-        // take nodes off again; lamps and one-shots follow.
+        // checkpoint); lock locks A > 1 > 2 > B into the unit (its end is then not removable), pressing lock again
+        // unlocks and drops B (offering it again), back and reset take nodes off again; lamps and one-shots follow.
         [Fact]
         public void InteractiveMapPlannerAddsNodesByAimAndLocksTheRoute()
         {
@@ -223,12 +223,21 @@ namespace MiraRo.Tests
             Assert.Equal(Lamp.State.On, Find("Route Lock Lamp").GetComponent<Lamp>().CurrentState);
             Assert.Equal(Lamp.State.Off, Find("Route Back Lamp").GetComponent<Lamp>().CurrentState);
             Assert.True(compositor.Shapes.ShapeCount > shapes); // the locked route's markers and the "Path Locked" frame
+            // While locked, the route's end is not offered for removal: E on it leaves the unit's route whole.
+            host.Run("wait 2");
+            AimAtMapNode(host, "CPB01");
+            Assert.Null(selector.HighlightedNode);
+            host.Run("press E");
+            Assert.Equal(4, nav.LockedPath.NodeCount);
 
             // A second lock press unlocks: the unit's route is cleared and the destination dropped from the plan.
             Press(host, "Route Lock Button");
             Assert.False(nav.HasLockedPath);
             Assert.False(selector.HasLockedPath);
             Assert.False(selector.CanLockPath);
+            host.Run("wait 2");
+            AimAtMapNode(host, "CPB01");
+            Assert.Equal("CPB01", selector.HighlightedNode?.NodeId); // offered again at once
             Press(host, "Route Back Button");
             host.Run("wait 2");
             AimAtMapNode(host, "N0001");

@@ -60,6 +60,7 @@ namespace MiraRo
 			// Unlocking also drops the final node. The path then no longer ends on a checkpoint,
 			// which makes it editable again.
 			pathBuilder.RemoveLastNode();
+			RebuildNextSelectableNodes();
 			Vehicle.Instance.GetModule<NavigationSystem>().ClearLockedPath();
 			PlaySound("event:/Shots/PathSelectorSelect");
 		}
@@ -116,9 +117,10 @@ namespace MiraRo
 		void Start()
 		{
 			// The start checkpoint is the one nearest this object within 200 m. If none is found,
-			// GatherAvailableNodes logs an error and pathBuilder stays null.
+			// GatherAvailableNodes logs an error, pathBuilder stays null and the selector stays idle.
 			initialNode = CheckpointNode.FindNearest(transform.position, 200f);
 			GatherAvailableNodes();
+			if (pathBuilder == null) return;
 			// Hookup button events
 			lockPathButton.Pressed += OnLockButton;
 			backButton.Pressed += OnBackButton;
@@ -127,6 +129,7 @@ namespace MiraRo
 
 		void LateUpdate()
 		{
+			if (pathBuilder == null) return;
 			// Handle cursor interactions
 			if (isInteracting) HandleInteractions();
 			// Follow last waypoint
@@ -188,9 +191,9 @@ namespace MiraRo
 			var pos = mapRenderer.ScreenToWorldPoint(cursorPos * 2.0f, 0f);
 			// If several nodes are within range, the last one in the list wins, not the closest.
 			foreach (var node in nextSelectableNodes) if (WorldPos.Distance(node.Position, pos) < cursorSelectRange) HighlightedNode = node;
-			// The end node is offered only when it is not the start node, so the start can never
-			// be highlighted for removal.
-			if (HighlightedNode == null && pathBuilder.NodeCount > 1 && WorldPos.Distance(pathBuilder.EndNode.Position, pos) < cursorSelectRange) HighlightedNode = pathBuilder.EndNode;
+			// The end node is offered only when it is not the start node and no path is locked, so
+			// the start can never be highlighted for removal and a locked path is never cut.
+			if (HighlightedNode == null && !HasLockedPath && pathBuilder.NodeCount > 1 && WorldPos.Distance(pathBuilder.EndNode.Position, pos) < cursorSelectRange) HighlightedNode = pathBuilder.EndNode;
 			if (HighlightedNode && Player.LocalInstance.InputComponent.InteractInput.performedThisFrame)
 			{
 				if (HighlightedNode == pathBuilder.EndNode)

@@ -105,6 +105,8 @@ namespace MiraRo
 		{
 			initialNode = CheckpointNode.FindNearest(transform.position, 200f);
 			GatherAvailableNodes();
+			// With no checkpoint in range there is no path to build, and the selector stays idle.
+			if (pathBuilder == null) return;
 
 			// Hookup button events
 			if (forwardButton) forwardButton.Pressed += OnUpKey;
@@ -116,6 +118,7 @@ namespace MiraRo
 
 		void Update()
 		{
+			if (pathBuilder == null) return;
 			// Follow last waypoint
 			if (followLastWaypointLerpSpeed > 0.0f && mapRenderer)
 			{
