@@ -13,7 +13,8 @@ namespace MiraRo.Tests
     public class NavigationTests
     {
         // J43 + J44: the power button starts the unit; the map screen shows "Starting..." then the map (heading, no
-        // route) once startup has filled over 5 s; switching the Navigation breaker off cuts the unit off.
+        // route) once startup has filled over 5 s; switching the Navigation breaker off cuts the unit off; leaving the
+        // scene frees the map's layers.
         [Fact]
         public void PowerButtonStartsTheNavUnitAndTheMapAndPowerLossStopsIt()
         {
@@ -50,6 +51,19 @@ namespace MiraRo.Tests
             host.Run("wait 0.1");
             Assert.Contains("Nav offline", MapText(map));
             Assert.DoesNotContain(host.Log, line => line.StartsWith("[Exception]") && !line.Contains("same key"));
+
+            // Reloading the scene tears the map down: its layers' materials are destroyed and their buffers released.
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            var compositor = (MapGraphicsCompositor)typeof(ScreenGraphicsRenderer).GetField("compositor", flags).GetValue(map);
+            var layers = new GraphicsLayer[] { compositor.Shapes, compositor.Lines, compositor.Icons };
+            var material = typeof(GraphicsLayer).GetField("material", flags);
+            var buffers = layers.Select(l => l.GetType().GetField("buffer", flags).GetValue(l))
+                .Select(b => (GraphicsBuffer)b.GetType().GetField("buffer", flags).GetValue(b)).ToArray();
+            Assert.All(layers, l => Assert.True((Material)material.GetValue(l)));
+            foreach (var command in new[] { "down RightShift", "press Tab", "up RightShift", "click Reload Scene", "wait 0.1" })
+                host.Run(command);
+            Assert.All(layers, l => Assert.False((Material)material.GetValue(l)));
+            Assert.All(buffers, b => Assert.False(b.IsValid()));
         }
 
         // J45 (button planner) + J46: forward/left/forward/forward builds A > 1 > 3 > B, lock sets A as start (front gate

@@ -90,7 +90,13 @@ namespace MiraRo.Graphics2D
             Blit(commandBuffer, target);
         }
 
-        public virtual void Dispose() { }
+        /// <summary>
+        /// Destroys the material the layer created. Layers that own a buffer release it too.
+        /// </summary>
+        public virtual void Dispose()
+        {
+            CoreUtils.Destroy(material);
+        }
 
         protected void TransformPoint(ref Vector2 point)
         {

@@ -56,6 +56,12 @@ namespace MiraRo.Graphics2D
             IconSize = 8;
         }
 
+        public override void Dispose()
+        {
+            buffer.Dispose();
+            base.Dispose();
+        }
+
         protected override void ApplyMaterialProperties()
         {
             buffer.UploadParameters(material);

@@ -45,6 +45,12 @@ namespace MiraRo.Graphics2D
             buffer.UploadParameters(material);
         }
 
+        public override void Dispose()
+        {
+            buffer.Dispose();
+            base.Dispose();
+        }
+
         /// <summary>
         /// The weight and colour come from the compositor at call time, so set them before calling.
         /// </summary>

@@ -59,6 +59,12 @@ namespace MiraRo.Graphics2D
             base.ApplyMaterialProperties();
         }
 
+        public override void Dispose()
+        {
+            buffer.Dispose();
+            base.Dispose();
+        }
+
         /// <summary>
         /// The fill helpers take a Vector3, which converts to a Vector2 by dropping z.
         /// </summary>
