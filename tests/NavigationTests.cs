@@ -278,7 +278,7 @@ namespace MiraRo.Tests
 
         // Rules the route jobs rest on: the route search takes the first-found shortest way; a lock needs two nodes and a
         // checkpoint at the end unless forced (a forced lock makes its nodes known); a node not connected to the end
-        // is refused; the unit saves its route and known nodes as ids and loads them back.
+        // (also the second) is refused; the unit saves its route and known nodes as ids and loads them back.
         [Fact]
         public void RouteSearchLockRulesAndTheSavedRoute()
         {
@@ -302,6 +302,7 @@ namespace MiraRo.Tests
 
             open.AddNode(Node("N0004"));
             Assert.Equal(2, open.NodeCount);
+            Assert.Equal(1, new NavPath(Node("CPA01"), Node("N0004")).NodeCount);
             Assert.Contains("[Error] Attempted to add a disconnected path node to a path.", host.Log);
 
             // D has no checkpoint building, so a route to it cannot be locked; one to B can.
