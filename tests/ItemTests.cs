@@ -344,8 +344,8 @@ namespace MiraRo.Tests
             Assert.False(slot.AcceptsItem(new Item(debug)));
         }
 
-        // The registry keeps the first of two definitions with one name, and its validation reports a prefab without a
-        // Prop as an error and a prefab named unlike its definition as a warning, then counts them.
+        // The registry keeps the first of two definitions with one name and skips an empty entry; its validation reports a
+        // prefab without a Prop as an error and a prefab named unlike its definition as a warning, then counts them.
         [Fact]
         public void RegistryValidationReportsErrorsAndWarnings()
         {
@@ -361,7 +361,7 @@ namespace MiraRo.Tests
             var noProp = Definition("NoProp", new GameObject("NoProp"));
             var misnamed = Definition("Misnamed", ItemDefinition.Get(WorldItems.Food).PropPrefab);
             var registry = ScriptableObject.CreateInstance<ItemRegistry>();
-            SceneKit.Set(registry, "definitions", new List<ItemDefinition> { first, Definition("Good", null), noProp, misnamed });
+            SceneKit.Set(registry, "definitions", new List<ItemDefinition> { first, Definition("Good", null), null, noProp, misnamed });
             typeof(ItemRegistry).GetMethod("Initialize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(registry, new object[] { false });
 
             Assert.Same(first, ItemDefinition.Get("Good"));

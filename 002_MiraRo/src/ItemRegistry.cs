@@ -99,7 +99,9 @@ namespace MiraRo
 
             foreach (var item in definitions)
             {
-                // Unlike the loop above, this does not skip null entries.
+                // Null entries are skipped, as in the loop above.
+                if (item == null)
+                    continue;
                 item.Validate(out var warnings, out var errors);
                 if (errors)
                     errorAssetCount++;
