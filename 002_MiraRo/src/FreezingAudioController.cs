@@ -25,6 +25,8 @@ namespace MiraRo
         
         private void Update()
         {
+            if (!Player.LocalInstance)
+                return;
             var playerStatsModule = Player.LocalInstance.GetModule<PlayerStatsModule>();
             float coldnessParam = coldnessParamTemperatureRange.InverseLerp(playerStatsModule.PlayerTemperature);
             
