@@ -16,13 +16,18 @@ namespace MiraRo
 
         private Matrix4x4 previousMatrix;
 
+        private void OnEnable() => previousMatrix = transform.localToWorldMatrix;
+
         private void LateUpdate()
         {
             if (!mesh)
                 return;
 
             if (mode == Mode.DrawMesh)
+            {
                 Graphics.DrawMesh(mesh, transform.localToWorldMatrix, material, gameObject.layer);
+                previousMatrix = transform.localToWorldMatrix;
+            }
             else
             {
                 RenderParams rp = new RenderParams(material)
@@ -35,7 +40,7 @@ namespace MiraRo
                 Graphics.RenderMesh(ref rp, mesh, 0, objectToWorld, previousMatrix);
 
                 // Keeps this frame's matrix so the next RenderMesh call can produce object motion
-                // vectors. The first frame uses the default zero matrix.
+                // vectors. The first frame uses the matrix taken on enable.
                 previousMatrix = objectToWorld;
             }
         }

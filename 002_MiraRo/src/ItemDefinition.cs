@@ -140,10 +140,10 @@ namespace MiraRo
         }
 
         /// <summary>
-        /// Clones the prop and strips it down to a visual shell. Scripts go first so nothing
-        /// depends on components removed afterwards. Renderers keep their slot count but every slot
-        /// gets the ghost material. Text components are removed together with their renderer so no
-        /// text mesh is drawn with the ghost material.
+        /// Clones the prop and strips it down to a visual shell. Scripts other than text go first
+        /// so nothing depends on components removed afterwards. Renderers keep their slot count
+        /// but every slot gets the ghost material. Text components are removed together with their
+        /// renderer so no text mesh is drawn with the ghost material.
         /// </summary>
         private GameObject GenerateGhostItemPrefab(Material ghostMaterial, string nameAttachment)
         {
@@ -151,7 +151,8 @@ namespace MiraRo
 
             Component[] monos = instance.GetComponentsInChildren<MonoBehaviour>(true);
             foreach (var mono in monos)
-                GameObject.DestroyImmediate(mono);
+                if (mono is not TMPro.TMP_Text)
+                    GameObject.DestroyImmediate(mono);
 
             Component[] components = instance.GetComponentsInChildren<Component>(true);
             foreach (var component in components)

@@ -266,9 +266,9 @@ namespace MiraRo
 
                     break;
                 case PlacementAnimationType.FromProp:
-                    // FromProp starts at the prop's world position but is lerped as a local
-                    // position. It only matches when the slot has an identity transform.
-                    startPos = prop.transform.position;
+                    // FromProp starts where the prop is, in the slot's local space (the prop is
+                    // already parented to the slot).
+                    startPos = prop.transform.localPosition;
                     break;
                 case PlacementAnimationType.None:
                     doAnimate = false;

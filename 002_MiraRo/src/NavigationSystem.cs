@@ -294,16 +294,17 @@ namespace MiraRo {
             base.OnEnable();
             
             navigationSystemButton.Pressed += ToggleNavigationSystem;
-            // The lambda is never unsubscribed in OnDisable, so each enable adds one more handler
-            // to the slot.
-            datacardSlot.ContentChanged += (prevP, p) => OnDatacardInsert(p);
+            datacardSlot.ContentChanged += OnDatacardSlotChanged;
         }
 
         protected override void OnDisable() {
             base.OnDisable();
             
             navigationSystemButton.Pressed -= ToggleNavigationSystem;
+            datacardSlot.ContentChanged -= OnDatacardSlotChanged;
         }
+
+        private void OnDatacardSlotChanged(Prop prevP, Prop p) => OnDatacardInsert(p);
 
         protected override void Start() {
             base.Start();

@@ -63,6 +63,10 @@ namespace MiraRo
             TickSystem.LowTick -= LowTick;
 
             weatherMapShaderData?.Dispose();
+            if (WeatherMap)
+                WeatherMap.Release();
+            UnityEngine.Rendering.CoreUtils.Destroy(WeatherMap);
+            UnityEngine.Rendering.CoreUtils.Destroy(weatherMapGenMaterial);
         }
 
         private void LowTick()
