@@ -254,6 +254,7 @@ namespace MiraRo.Tests
             slot.EjectProp();
             host.Run("wait 0.2");
             Assert.False(Module<Engine>().IgnitionState);
+            Assert.False(Find<Animator>("Engine").GetBool("engineIgnited"));
 
             RunDevCommand(host, "Vehicle >", "Max Fuel");
             Assert.Equal(fuel.MaxFuelAmount, fuel.FuelAmount);

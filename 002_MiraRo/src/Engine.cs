@@ -250,7 +250,8 @@ namespace MiraRo
                 var actualAmount = fuelSpent + additionalSpent;
                 // If the tank holds less than this tick's demand nothing is taken and the engine
                 // stalls.
-                engineIsIgnited = FuelStorage.SubtractFuel(actualAmount);
+                if (!FuelStorage.SubtractFuel(actualAmount))
+                    StopEngine();
             }
 
             HandleBoost();
