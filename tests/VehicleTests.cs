@@ -121,7 +121,11 @@ namespace MiraRo.Tests
 
             StandAt(host, "Steering Lever");
             Drag(host, 40, 0, 6);
-            Assert.InRange(Vehicle.Inputs.Steering.ReadValue().Analog, 0.55f, 0.8f);
+            float steering = Vehicle.Inputs.Steering.ReadValue().Analog;
+            Assert.InRange(steering, 0.55f, 0.8f);
+            // Grabbed again between its detents and not moved, it stays where it is.
+            Drag(host, 0, 0, 6);
+            Assert.Equal(steering, Vehicle.Inputs.Steering.ReadValue().Analog, 3);
 
             float fuel = Module<FuelStorage>().FuelAmount;
             float heading = Vehicle.Heading;

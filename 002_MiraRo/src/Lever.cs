@@ -188,13 +188,13 @@ namespace MiraRo
             return true;
         }
         /// <summary>
-        /// Drag values start from the current shaped State so that grabbing the lever does not make
-        /// it jump.
+        /// Drag values start from the current raw state, which the drag stores back, so that
+        /// grabbing the lever does not make it jump.
         /// </summary>
         protected override void OnInteractStart()
         {
             base.OnInteractStart();
-            targetDragValue = State;
+            targetDragValue = state;
             dragValue = targetDragValue;
         }
         
@@ -204,7 +204,7 @@ namespace MiraRo
         protected override void OnInteractEnd()
         {
             base.OnInteractEnd();
-            targetDragValue = State;
+            targetDragValue = state;
             dragValue = targetDragValue;
         }
         
@@ -281,7 +281,7 @@ namespace MiraRo
             if (handle)
             {
                 float stateValue = State;
-                int detent = detents.GetDetentFor(State);
+                int detent = detents.Enabled ? detents.GetDetentFor(State) : -1;
                 
                 if (moveRotation)
                 {
