@@ -440,7 +440,8 @@ namespace MiraRo.Tests
         }
 
         // J41: a music disc put into the radio's slot joins its library; power plays it (while the decorations grid has
-        // power), play/pause pauses it, the dial sets the volume, next restarts from the library; power loss stops it.
+        // power), play/pause pauses it, the dial sets the volume, next restarts from the library; power loss stops it; a
+        // scene reload releases it.
         [Fact]
         public void RadioPlaysAnInsertedDisc()
         {
@@ -468,6 +469,11 @@ namespace MiraRo.Tests
             Module<PowerStorage>().SetStoredPower(0);
             host.Run("wait 0.3");
             Assert.True(music.Paused);
+
+            // Reloading the scene destroys the radio, and its track goes with it.
+            RunDevCommand(host, "Reload Scene");
+            host.Run("wait 0.2");
+            Assert.False(music.Valid);
         }
 
         // J42: the Airlock Toggle dev command swaps which of the airlock's doors is open.

@@ -180,6 +180,11 @@ namespace MiraRo
             base.OnDisable();
         }
 
+        private void OnDestroy()
+        {
+            StopAndReleaseCurrent(FMOD.Studio.STOP_MODE.IMMEDIATE);
+        }
+
         protected override void Start()
         {
             base.Start();
