@@ -19,7 +19,8 @@ namespace MiraRo
         private void Start()
         {
             emitter.Play();
-            chargerEmitter.Play();
+            if (chargerEmitter)
+                chargerEmitter.Play();
         }
         
         private void Update()
@@ -40,12 +41,20 @@ namespace MiraRo
                 emitter.SetParameter("Speed", Mathf.Clamp01(Mathf.Abs(currentEngine.SpeedKmH) / maxSpeed));
                 emitter.SetParameter("BoostAmount", currentEngine.BoostAmount);
                             
-                chargerEmitter.SetParameter("StarterCharge", currentEngine.NormalizedStarterCharge);
-                // True only while the starter holds charge and ignition is still off.
-                chargerEmitter.SetParameter("State", currentEngine.NormalizedStarterCharge > 0 && !currentEngine.IgnitionState);
+                if (chargerEmitter)
+                {
+                    chargerEmitter.SetParameter("StarterCharge", currentEngine.NormalizedStarterCharge);
+                    // True only while the starter holds charge and ignition is still off.
+                    chargerEmitter.SetParameter("State", currentEngine.NormalizedStarterCharge > 0 && !currentEngine.IgnitionState);
+                }
             }
         }
         
-        private void OnDestroy() => emitter.Stop();
+        private void OnDestroy()
+        {
+            emitter.Stop();
+            if (chargerEmitter)
+                chargerEmitter.Stop();
+        }
     }
 }

@@ -24,7 +24,8 @@ namespace MiraRo
         private void Start()
         {
             emitter.Play();
-            chargerEmitter.Play();
+            if (chargerEmitter)
+                chargerEmitter.Play();
         }
         
         private void Update()
@@ -39,12 +40,20 @@ namespace MiraRo
                 emitter.SetParameter("Speed", generatorEngine.speed);         
                 emitter.SetParameter("BoostAmount", generatorEngine.boostAmount);               
                 
-                chargerEmitter.SetParameter("StarterCharge", generatorEngine.NormalizedStarterCharge);
-                // True only while the starter holds charge and the generator is not yet ignited.
-                chargerEmitter.SetParameter("State", generatorEngine.NormalizedStarterCharge > 0 && !generatorEngine.IsIgnited);
+                if (chargerEmitter)
+                {
+                    chargerEmitter.SetParameter("StarterCharge", generatorEngine.NormalizedStarterCharge);
+                    // True only while the starter holds charge and the generator is not yet ignited.
+                    chargerEmitter.SetParameter("State", generatorEngine.NormalizedStarterCharge > 0 && !generatorEngine.IsIgnited);
+                }
             }
         }
         
-        private void OnDestroy() => emitter.Stop();
+        private void OnDestroy()
+        {
+            emitter.Stop();
+            if (chargerEmitter)
+                chargerEmitter.Stop();
+        }
     }
 }
