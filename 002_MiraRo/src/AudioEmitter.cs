@@ -26,8 +26,9 @@ namespace MiraRo
         
         public void Play(bool stopPrevious = true)
         {
-            // Stopping here fades out and releases the previous instance. Otherwise only a
-            // still-valid one-shot is released, and it finishes on its own.
+            // Stopping here fades out and releases the previous instance. Otherwise a
+            // still-valid one-shot is released, and it finishes on its own; anything else would
+            // never finish, so it is stopped as well.
             if (stopPrevious)
             {
                 Stop(true);
@@ -40,6 +41,10 @@ namespace MiraRo
                 {
                     instance.release();
                     instance.clearHandle();
+                }
+                else
+                {
+                    Stop(true);
                 }
             }
 
