@@ -100,10 +100,10 @@ namespace MiraRo
 
             if (interpolate)
             {
-                // The interior is never colder than the last exterior reading before smoothing.
-                // With a fixed temperature, ExteriorTemperature is not refreshed, so the stale
-                // value applies.
-                InteriorTemperature = Mathf.Max(InteriorTemperature, ExteriorTemperature);
+                // The interior is never colder than the exterior reading before smoothing. With a
+                // fixed temperature, ExteriorTemperature is not refreshed, so it does not apply.
+                if (!fixedTemperature)
+                    InteriorTemperature = Mathf.Max(InteriorTemperature, ExteriorTemperature);
                 float smoothingSpeed = TargetInteriorTemperature > InteriorTemperature ? temperatureIncreaseSpeed : temperatureDecreaseSpeed;
                 // Lerp by dt·speed is a first-order approach. With speed 1 and a 0.1 s tick it
                 // closes 10% of the gap per tick, and a factor of 1 or more jumps straight to the
@@ -133,8 +133,6 @@ namespace MiraRo
             interiorArea = GetComponentInChildren<InteriorArea>();
             interiorSDFProvider = GetComponentInChildren<VisualEffectSDFProvider>();
 
-            // This is subscribed in OnEnable but never removed in OnDisable, so each re-enable
-            // adds another handler.
             vehicle.Collided += OnVehicleImpact;
         }
 
@@ -144,6 +142,7 @@ namespace MiraRo
             TickSystem.Tick -= TickUpdate;
 
             IMovementReferenceFrame.Instances.Remove(this);
+            vehicle.Collided -= OnVehicleImpact;
         }
 
         private void Start()
