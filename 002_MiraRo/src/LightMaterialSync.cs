@@ -99,9 +99,9 @@ namespace MiraRo
             this.renderer.SetPropertyBlock(this.block);
 
             this.lastLightIntensity = intensity;
-            // The raw light color is stored, matching the value LateUpdate compares against, not
-            // the temperature-adjusted color.
-            this.lastLightColor = light.color;
+            // The temperature-adjusted color is stored, matching the value LateUpdate compares
+            // against, so temperature edits are seen as changes too.
+            this.lastLightColor = color;
         }
 
         private void LateUpdate()
@@ -114,7 +114,9 @@ namespace MiraRo
             if (!Application.isPlaying || this.updateEveryFrame)
             {
                 var lightIntensity = light.enabled ? light.intensity : 0;
-                var lightColor = light.color;
+                var lightColor = light.useColorTemperature
+                    ? Mathf.CorrelatedColorTemperatureToRGB(light.colorTemperature) * light.color
+                    : light.color;
 
                 if (lightIntensity != this.lastLightIntensity || lightColor != this.lastLightColor)
                 {
@@ -127,8 +129,10 @@ namespace MiraRo
         {
             if (this.renderer)
             {
-                // Clearing the block returns the renderer to its shared material values.
+                // Clearing the block returns the renderer to its shared material values, and
+                // forgetting the applied intensity lets the next check apply it again.
                 this.renderer.SetPropertyBlock(null);
+                this.lastLightIntensity = -1;
             }
         }
 
