@@ -36,13 +36,23 @@ public class CameraPortal : MonoBehaviour
 
         if (renderTexture != null)
         {
-            // Frees the GPU memory of the old texture before replacing it.
+            // Frees the GPU memory of the old texture and the texture itself before replacing it.
             renderTexture.Release();
+            Destroy(renderTexture);
         }
 
         renderTexture = new RenderTexture(Screen.width, Screen.height, 24, UnityEngine.Experimental.Rendering.DefaultFormat.HDR);
         exteriorCamera.targetTexture = renderTexture;
         // Accessing material here creates an instance of the material for this renderer.
         exteriorRenderer.material.SetTexture("_MainTex", renderTexture);
+    }
+
+    void OnDestroy()
+    {
+        if (renderTexture != null)
+        {
+            renderTexture.Release();
+            Destroy(renderTexture);
+        }
     }
 }

@@ -40,8 +40,15 @@ namespace MiraRo
             public void ApplyProperty(MaterialPropertyBlock block, Color lightColor)
             {
                 Color resultingColor = Color.white;
-                // Saturation is not applied here. Only brightness and tint scale the light color.
-                resultingColor = brightness * lightColor * tint;
+                // Brightness scales the light color, saturation blends it with its grey, then the
+                // tint applies.
+                resultingColor = brightness * lightColor;
+                if (saturation != 1f)
+                {
+                    var grey = resultingColor.grayscale;
+                    resultingColor = Color.LerpUnclamped(new Color(grey, grey, grey, resultingColor.a), resultingColor, saturation);
+                }
+                resultingColor *= tint;
                 block.SetColor(propertyName, resultingColor);
             }
         }

@@ -61,7 +61,10 @@ namespace MiraRo {
                 // Only consumers on a live grid are billed; the rest lose power straight away.
                 if (HasPower(gridType)) {
                     sumPowerConsumptionRate += powerUnits;
-                    GetPowerGrid(gridType).IncreaseConsumption(powerUnits);
+                    // The master grid's counter gets the whole sum in ConsumePower.
+                    if (gridType != PowerGridType.Master) {
+                        GetPowerGrid(gridType).IncreaseConsumption(powerUnits);
+                    }
                 }
                 else {
                     consumer.HasPower = false;

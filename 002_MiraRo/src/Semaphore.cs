@@ -70,6 +70,8 @@ namespace MiraRo
         private void OnDestroy()
         {
             TickSystem.Tick -= TickUpdate;
+            if (source)
+                source.ValueChanged -= OnValueChanged;
         }
 
         private void TickUpdate()

@@ -58,6 +58,9 @@ namespace MiraRo
             rumblingSoundEmitter.Stop();
             
             brakeSoundEmitter.Stop();
+
+            if (vehicle)
+                vehicle.Collided -= OnVehicleCollision;
         }
 
         private void Update()
