@@ -43,7 +43,8 @@ namespace MiraRo.Tests
             Vector3 saved = player.transform.position;
             RunDevCommand(host, "Save >", "Slot 1");
 
-            var file = File.ReadAllText(SaveManager.GetSaveFilePath(1));
+            // Saves live in persistent storage, not in the temporary cache the system may clear.
+            var file = File.ReadAllText(Path.Combine(Application.persistentDataPath, "Saves", "SAVE_1.save"));
             foreach (var key in new[] { "\"name\": \"Slot 1\"", "\"activeScene\": \"World\"", "\"World/Player:KCCPlayer\"", "\"World/Player:PlayerStatsModule\"",
                                         "Flashlight:PlayerFlashlight\"", ":Engine\"", ":FuelStorage\"", "\"transform_position\"" })
                 Assert.Contains(key, file);

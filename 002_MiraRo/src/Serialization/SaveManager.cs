@@ -138,7 +138,7 @@ namespace MiraRo.Serialization
         {
             // Slot N is stored as Saves/SAVE_N.save. Slot 0 is the one autosave uses when no
             // session exists.
-            return PersistentFileUtility.GetFullPath(PersistentFileUtility.FileLocation.Temp, $"Saves/SAVE_{slot}.save");
+            return PersistentFileUtility.GetFullPath(PersistentFileUtility.FileLocation.Persistent, $"Saves/SAVE_{slot}.save");
         }
 
         private static System.Collections.Generic.Dictionary<string, ISerializable> GetAllSerializables()
