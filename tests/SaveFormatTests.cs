@@ -22,6 +22,15 @@ namespace MiraRo.Tests
             public void Load(DataContainer data) => extra = data.Get<string>("extra");
         }
 
+        private class Part { [Persistent] public int level; }
+        private class Plain
+        {
+            public int unmarked;
+            [Persistent] public int? maybe;
+            [Persistent] public Part part;
+            [Persistent] public object anything;
+        }
+
         [Fact]
         public void EveryStructTagSurvivesJson()
         {
@@ -84,6 +93,26 @@ namespace MiraRo.Tests
             Assert.Equal(new[] { true, false }, target.flags);
             Assert.Equal(0, target.notSaved);
             Assert.Equal("kept", target.extra);
+        }
+
+        [Fact]
+        public void EmptyNullablesUntypedAndNullMembersAndFullDataRoundTrip()
+        {
+            var source = new Plain { unmarked = 4, part = new Part { level = 3 } };
+            var data = new DataContainer();
+            SerializationUtility.WriteMarkedData(source, data);
+            var target = new Plain();
+            SerializationUtility.LoadMarkedData(target, DataSerializer.FromJson(DataSerializer.ToJson(data)));
+            Assert.Equal(3, target.part.level);
+            Assert.Null(target.maybe);
+
+            source.maybe = 5;
+            var full = new DataContainer();
+            SerializationUtility.WriteFullData(source, full);
+            var copy = new Plain();
+            SerializationUtility.ReadFullData(copy, full);
+            Assert.Equal(4, copy.unmarked);
+            Assert.Equal(5, copy.maybe);
         }
 
         [Fact]

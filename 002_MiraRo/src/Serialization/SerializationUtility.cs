@@ -274,7 +274,7 @@ namespace MiraRo.Serialization
             {
                 t = t.GetGenericArguments()[0];
             }
-            else if (typeof(Nullable).IsAssignableFrom(t))
+            else if (Nullable.GetUnderlyingType(t) != null)
             {
                 t = t.GetGenericArguments()[0];
             }
@@ -302,8 +302,8 @@ namespace MiraRo.Serialization
         public static bool InheritsFromNullableValue(Type t, out Type underlyingType)
         {
             // Only the direct base type is checked. A class two levels below NullableValue<T> is
-            // not recognized.
-            if (t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(NullableValue<>))
+            // not recognized. Interfaces and object have no base type.
+            if (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(NullableValue<>))
             {
                 underlyingType = t.BaseType.GetGenericArguments()[0];
                 return true;
@@ -350,10 +350,11 @@ namespace MiraRo.Serialization
         /// </param>
         private static void IterateSerialization(object target, DataContainer container, bool load, bool checkAttributes, bool deepIteration)
         {
-            // Public and non-public instance members are read. Only those carrying
-            // PersistentAttribute, including inherited ones, are processed.
+            // Public and non-public instance members are read. With checkAttributes only those
+            // carrying PersistentAttribute, including inherited ones, are processed; otherwise
+            // every field is, as well as marked properties.
             var members = target.GetType().GetMembers(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-            foreach (var member in members.Where((member) => member.IsDefined(typeof(PersistentAttribute), inherit: true)))
+            foreach (var member in members.Where((member) => (!checkAttributes && member is FieldInfo) || member.IsDefined(typeof(PersistentAttribute), inherit: true)))
             {
                 var attribute = member.GetCustomAttribute<PersistentAttribute>(true);
                 // Keys are "f_" or "p_" plus the custom key or member name, so the field "health"
@@ -401,8 +402,9 @@ namespace MiraRo.Serialization
                         object sectionObject = GetMemberValue(member, target) ?? Activator.CreateInstance(mInfo);
                         if (deepIteration) IterateSerialization(sectionObject, sectionContainer, load, checkAttributes, deepIteration);
                         // A struct value is a boxed copy, so after the copy is filled it must be
-                        // written back. Class instances are filled in place.
-                        if (load && IsStruct(sectionObject.GetType())) SetMemberValue(member, target, sectionObject);
+                        // written back. Class instances are filled in place, and a fresh one is
+                        // assigned to the member that was null.
+                        if (load && (IsStruct(sectionObject.GetType()) || GetMemberValue(member, target) == null)) SetMemberValue(member, target, sectionObject);
                         // ISerializable hooks run after the member iteration, so they see the
                         // marked members already handled.
                         if (sectionObject is ISerializable iSerializable && iSerializable.SerializationEnabled)
@@ -420,7 +422,9 @@ namespace MiraRo.Serialization
                     if (container.TryGet(sFullKey, out object val))
                         SetMemberValue(member, target, val);
                 }
-                else container.Add(sFullKey, GetMemberValue(member, target));
+                // A null member, such as an empty nullable, is not written, so loading leaves the
+                // member's current value.
+                else if (GetMemberValue(member, target) is object value) container.Add(sFullKey, value);
             }
         }
 
