@@ -65,6 +65,16 @@ namespace MiraRo.Tests
             Assert.Equal("text", back.Get<string>("s"));
             Assert.True(back.GetContainer("inner").Get<bool>("b"));
             Assert.True(DataContainer.Compare(data, back));
+
+            // Arrays of structs, date-like strings and a container under the key "type" load back too.
+            var more = new DataContainer();
+            more.Add("path", new[] { new Vector3(1, 2, 3), Vector3.up });
+            more.Add("when", "2024-05-01T10:00:00");
+            more.CreateContainer("type").Add("n", 1);
+            more = DataSerializer.FromJson(DataSerializer.ToJson(more));
+            Assert.Equal(new[] { new Vector3(1, 2, 3), Vector3.up }, more.Get<Vector3[]>("path"));
+            Assert.Equal("2024-05-01T10:00:00", more.Get<string>("when"));
+            Assert.Equal(1, more.GetContainer("type").Get<int>("n"));
         }
 
         [Fact]

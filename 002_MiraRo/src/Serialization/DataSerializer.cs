@@ -34,8 +34,8 @@ namespace MiraRo.Serialization
                 return null;
 
             // The root must be a JSON object. Arrays and scalars are rejected instead of being
-            // cast.
-            var token = JToken.Parse(json);
+            // cast. Date-like strings stay strings rather than becoming date tokens.
+            var token = JsonConvert.DeserializeObject<JToken>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             if (token.Type != JTokenType.Object)
                 throw new ArgumentException("Root JSON must be an object representing a DataContainer");
 
@@ -57,7 +57,8 @@ namespace MiraRo.Serialization
                     var obj = (JObject)token;
 
                     // detect wrapped value types e.g. { "type": "vec2", "x":..., "y":... }
-                    var typeToken = obj["type"];
+                    // Only a scalar can be a tag; a key "type" holding a container or array is data.
+                    var typeToken = obj["type"] as JValue;
                     string typeName = typeToken?.Value<string>();
 
                     // A saved container whose own key is literally "type" with one of these tag
@@ -111,13 +112,15 @@ namespace MiraRo.Serialization
                     if (arr.Count == 0)
                         return new DataContainer[0];
 
-                    // all DataContainer objects?
+                    // all DataContainer objects, or tagged Unity structs?
                     if (arr.All(t => t.Type == JTokenType.Object))
                     {
-                        var list = new System.Collections.Generic.List<DataContainer>();
-                        foreach (var t in arr)
-                            list.Add((DataContainer)ConvertTokenToValue(t));
-                        return list.ToArray();
+                        // The array takes the first element's type, so Vector3[] comes back as
+                        // Vector3[] and containers as DataContainer[].
+                        var items = arr.Select(ConvertTokenToValue).ToArray();
+                        var typed = Array.CreateInstance(items[0].GetType(), items.Length);
+                        Array.Copy(items, typed, items.Length);
+                        return typed;
                     }
 
                     // all booleans?
