@@ -133,6 +133,14 @@ namespace MiraRo.Tests
             Assert.Throws<System.ArgumentException>(() => data.Add("a", 2));
             data.Set("a", 3);
             Assert.Equal(3, data.Get<int>("a"));
+
+            // After MakeCompatible a raw key reaches the normalized entry.
+            data.Add("my key", 1);
+            var part = data.CreateContainer("my part");
+            data.MakeCompatible();
+            data.Set("my key", 2);
+            Assert.Equal(2, data.Get<int>("my key"));
+            Assert.Same(part, data.GetContainerOrNew("my part"));
             Assert.Null(DataSerializer.FromJson("  "));
             Assert.Throws<System.ArgumentException>(() => DataSerializer.FromJson("[1,2]"));
         }

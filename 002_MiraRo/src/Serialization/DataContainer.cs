@@ -94,7 +94,9 @@ namespace MiraRo.Serialization
 
         public void Set(string key, object data)
         {
-            // This check uses the raw key, while Add may normalize it.
+            // The key is normalized as Add does, so the existing entry is the one replaced.
+            if (CompatibleNames)
+                key = GetCompatibleKey(key);
             if (content.ContainsKey(key))
                 Remove(key);
 
@@ -159,6 +161,8 @@ namespace MiraRo.Serialization
 
         public DataContainer GetContainerOrNew(string key)
         {
+            if (CompatibleNames)
+                key = GetCompatibleKey(key);
             if (this.TryGet(key, out DataContainer result))
                 return result;
             result = new DataContainer();
