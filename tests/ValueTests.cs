@@ -1,3 +1,4 @@
+using MiraRo.Host.Scenes;
 using MiraRo.Reflection;
 using UnityEngine;
 using Xunit;
@@ -6,10 +7,15 @@ namespace MiraRo.Tests
 {
     public class ValueTests
     {
-        private class Holder : MonoBehaviour
+        private class Holder : MonoBehaviour, IVariableProvider
         {
             public float level = 2.5f;
             public Inner inner = new Inner();
+
+            public void GetExposedVariable(int index, ref ControlValue value, ref string id)
+            {
+                if (index == 0) { value = level; id = "level"; }
+            }
         }
         [System.Serializable]
         private class Inner
@@ -54,6 +60,14 @@ namespace MiraRo.Tests
             var nested = Path(holder, "inner.count");
             Assert.Equal(typeof(int), nested.GetValueType());
             Assert.Equal(4f, new ValueRef { type = ValueRefType.Variable, valueSource = nested }.GetAsFloatOrDefault());
+
+            // An exposed variable exists while it holds 0; an index the provider lacks does not.
+            holder.level = 0;
+            var exposed = new ExposedVarRef();
+            SceneKit.Set(exposed, "target", new UnityEssentials.ObjectReference<IVariableProvider>(holder));
+            Assert.True(new ValueRef { type = ValueRefType.ExposedVariable, exposedVariable = exposed }.Exists());
+            SceneKit.Set(exposed, "variableIndex", 1);
+            Assert.False(new ValueRef { type = ValueRefType.ExposedVariable, exposedVariable = exposed }.Exists());
 
             Assert.Null(new ValueRef { type = ValueRefType.None }.GetAsFloat());
             Assert.Equal(7f, new ValueRef { type = ValueRefType.ValueProvider }.GetAsFloatOrDefault(7f));

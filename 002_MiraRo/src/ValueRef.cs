@@ -33,9 +33,10 @@ namespace MiraRo
                 case ValueRefType.ValueProvider:
                     return valueProvider != null;
                 case ValueRefType.ExposedVariable:
-                    // An exposed variable counts as present only when its current value is
-                    // nonzero, so a real variable holding 0 reports false.
-                    return exposedVariable.Get() != 0;
+                    // An exposed variable is present when its provider names it, whatever its
+                    // value.
+                    exposedVariable.Get(out _, out string id);
+                    return id != null;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
