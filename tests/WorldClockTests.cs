@@ -23,6 +23,11 @@ namespace MiraRo.Tests
             Assert.NotEqual(morning, sun.localRotation);
             var hourHand = UnityEngine.Object.FindAnyObjectByType<Clock>().transform.Find("Hour Hand");
             Assert.Equal(Quaternion.Euler(0, 0, time.TotalHours / 12f * -360f), hourHand.localRotation);
+
+            // Thousands of hours on, the clock still runs at its pace.
+            time.Set(5000);
+            host.Run("wait 10");
+            Assert.Equal(5000.1f, time.TotalHours, 2);
         }
 
         [Fact]

@@ -15,22 +15,25 @@ namespace MiraRo
         /// </summary>
         public static DayTime Current => WorldTimeController.Instance ? WorldTimeController.Instance.DayTime : new DayTime(0, 0);
 
-        [SerializeField] private float totalHours = 0f;
+        /// <summary>
+        /// Double, so the small advance of each step still adds up after thousands of hours.
+        /// </summary>
+        [SerializeField] private double totalHours = 0f;
         [SerializeField] private PropertyView values;
 
         /// <summary>
         /// For example, totalHours = 30 gives Day 1, Hour 6 and NormalizedDayTime 0.25.
         /// </summary>
-        public int Day => Mathf.FloorToInt(totalHours / 24f);
-        public float TotalDays => totalHours / 24f;
-        public float NormalizedDayTime => Mathf.Repeat(totalHours / 24f, 1f);
-        public int Hour => Mathf.FloorToInt(totalHours) % 24;
-        public float TotalHours => totalHours;
+        public int Day => Mathf.FloorToInt((float)(totalHours / 24f));
+        public float TotalDays => (float)(totalHours / 24f);
+        public float NormalizedDayTime => Mathf.Repeat((float)(totalHours / 24f), 1f);
+        public int Hour => Mathf.FloorToInt((float)totalHours) % 24;
+        public float TotalHours => (float)totalHours;
         /// <summary>
         /// For example, 9.5 hours is 570 minutes, and 570 % 60 gives Minute 30.
         /// </summary>
-        public int Minute => Mathf.FloorToInt(totalHours * 60f) % 60;
-        public float TotalMinutes => totalHours * 60;
+        public int Minute => Mathf.FloorToInt((float)(totalHours * 60f)) % 60;
+        public float TotalMinutes => (float)(totalHours * 60);
         [ShowInInspector("Time")] public string TimeString => ToString();
 
         public DayTime(float hours, float minutes = 0)
