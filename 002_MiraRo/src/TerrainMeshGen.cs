@@ -61,10 +61,11 @@ namespace MiraRo
                     vertices[y * meshResolution + x] = ((Vector2)normalizedPos).XVY(height);
                 }
 
+            // A 256 x 256 grid has 65536 vertices, one more than 16-bit indices can address, so
+            // the format is set before the vertices.
+            mesh.indexFormat = IndexFormat.UInt32;
             mesh.vertices = vertices;
             mesh.uv = uv;
-            // A 256 x 256 grid has 65536 vertices, one more than 16-bit indices can address.
-            mesh.indexFormat = IndexFormat.UInt32;
 
             if (triangleMesh)
             {
