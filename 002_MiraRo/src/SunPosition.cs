@@ -53,7 +53,7 @@ namespace MiraRo
             double rightAscension = Math.Atan2(Math.Cos(obliquity) * Math.Sin(elipticalLongitude),
                 Math.Cos(elipticalLongitude));
 
-            double declination = Math.Asin(Math.Sin(rightAscension) * Math.Sin(obliquity));
+            double declination = Math.Asin(Math.Sin(elipticalLongitude) * Math.Sin(obliquity));
 
             // Horizontal Coordinates  
             double hourAngle = CorrectAngle(siderealTime * Deg2Rad) - rightAscension;
