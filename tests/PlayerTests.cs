@@ -164,8 +164,11 @@ namespace MiraRo.Tests
             host.Run("wait 0.5");
             Assert.True(IsOutlined(host, ladderRenderer));
 
+            // A teleport that also turns the player lands where it was asked to.
             var lever = Object.FindObjectsByType<Lever>(FindObjectsSortMode.None).First(l => l.name == "Temperature Lever");
-            Place(player, new Vector3(lever.transform.position.x, 0, lever.transform.position.z + 0.8f), 180);
+            var leverSpot = new Vector3(lever.transform.position.x, 0, lever.transform.position.z + 0.8f);
+            Place(player, leverSpot, 180);
+            Assert.InRange(Vector3.Distance(leverSpot, player.transform.position), 0f, 0.01f);
             host.Run("wait 0.5");
             Assert.Same(lever, interaction.AvailableTarget);
             host.Run("down E");
@@ -182,14 +185,8 @@ namespace MiraRo.Tests
             Assert.NotEqual(yaw, player.transform.eulerAngles.y, 1);
         }
 
-        // Places the player facing the yaw. TeleportTo turns the player about the world's origin, not about the player
-        // (KCCPlayer.cs:578; the game only teleports without turning), so the turn is made at the origin.
-        private static void Place(Player player, Vector3 position, float yaw)
-        {
-            player.TeleportTo(Vector3.zero, player.transform.eulerAngles);
-            player.TeleportTo(Vector3.zero, new Vector3(0, yaw, 0));
-            player.TeleportTo(position, new Vector3(0, yaw, 0));
-        }
+        // Places the player facing the yaw.
+        private static void Place(Player player, Vector3 position, float yaw) => player.TeleportTo(position, new Vector3(0, yaw, 0));
 
         // The aimed target is outlined from the fixed step, so a frame without one shows no outline: look a few frames.
         private static bool IsOutlined(MiraRo.Host.GameHost host, Renderer renderer) =>

@@ -575,7 +575,8 @@ namespace MiraRo.Players
 			var offset = position - transform.position;
 			var rotationOffset = Quaternion.Euler(rotation - transform.eulerAngles);
 
-			var transformationMat = Matrix4x4.TRS(offset, rotationOffset, Vector3.one);
+			// The turn is made about the player's own position, so the player lands on the given position.
+			var transformationMat = Matrix4x4.Translate(transform.position) * Matrix4x4.TRS(offset, rotationOffset, Vector3.one) * Matrix4x4.Translate(-transform.position);
 			ApplyTransformationOffset(transformationMat, seamless);
 			// Pitch is applied to the look transform because the body only takes the yaw of the
 			// new rotation.
