@@ -126,10 +126,14 @@ namespace MiraRo.Tests
             var stats = Player.GetModule<PlayerStatsModule>();
             SceneKit.Set(stats, "health", 50f);
             Assert.Equal("Consume", ((IInteractive)Hands.AvailableTarget).InteractionDescription);
-            host.Run("press E");
+            host.Run("down E");
+            host.Run("wait 0.1");
             Assert.InRange(stats.Health, 79f, 81f);
             Assert.False(food);
             Assert.Null(Hands.HeldProp);
+            // E still held: the eaten food is no longer the interaction's target.
+            Assert.Null(Hands.CurrentInteractingTarget);
+            host.Run("up E");
         }
 
         // J29: near the slot (not farther) with a prop in hand a ghost shows where it will go; E places it (it settles into place,

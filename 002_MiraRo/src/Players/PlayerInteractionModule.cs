@@ -164,6 +164,14 @@ namespace MiraRo.Players
                     EndInteraction(CurrentInteractingTarget);
                 }
             }
+            else if (CurrentInteractingTarget != null)
+            {
+                // A target destroyed during the interaction (eaten food) is let go without its end
+                // call, which it can no longer take.
+                CurrentInteractingTarget = null;
+                if (HeldProp == null)
+                    handIK.SetRigWeight(HandIK.Target.RightHand, 0);
+            }
 
             IEnumerable<RaycastHit> interactionOptions = GetInteractionOptions(interactionSettings.debugHits);
 
