@@ -398,8 +398,8 @@ namespace MiraRo.Players
                     EndInteraction(CurrentInteractingTarget);
                 }
             }
-
-            if (InteractReleasedNow && HeldProp && HeldProp.OnInteractInputReleased())
+            // With no interaction going on, the held prop alone is offered the release, once.
+            else if (InteractReleasedNow && HeldProp && HeldProp.OnInteractInputReleased())
             {
                 actionConsumedThisFrame = true;
             }
