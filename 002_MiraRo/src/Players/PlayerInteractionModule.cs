@@ -787,8 +787,7 @@ namespace MiraRo.Players
                     }
                 }
 
-                // Invoked without a null check, so this throws when nothing is subscribed.
-                parent.SelectedInventorySlotChanged.Invoke(selectedIndex);
+                parent.SelectedInventorySlotChanged?.Invoke(selectedIndex);
             }
 
             public void DrawDebugGUI()
