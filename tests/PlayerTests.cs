@@ -29,6 +29,14 @@ namespace MiraRo.Tests
             Assert.InRange(Vector3.Dot(moved, forward), 3f, 8f);
             Assert.InRange(Vector3.ProjectOnPlane(moved, forward).magnitude, 0f, 0.1f);
 
+            // Left Alt holds the secondary movement state, a slower walk.
+            host.Run("wait 1");
+            start = player.transform.position;
+            host.Run("down LeftAlt");
+            host.Run("hold W 2");
+            host.Run("up LeftAlt");
+            Assert.InRange(Vector3.Dot(player.transform.position - start, forward), 1f, 0.6f * Vector3.Dot(moved, forward));
+
             host.Run("wait 1");
             float groundY = player.transform.position.y;
             host.Run("down Space");
@@ -52,6 +60,12 @@ namespace MiraRo.Tests
             Assert.InRange(tired, 50f, 95f);
             host.Run("wait 5");
             Assert.True(stamina.StaminaAmount > tired + 10f);
+
+            // With the Manual input source, a jump set in its field (as the inspector does) jumps.
+            player.InputComponent.source = PlayerInputController.InputSource.Manual;
+            SceneKit.Set(player.InputComponent, "jumpInput", new PlayerInputController.ButtonInput { value = true });
+            host.Run("wait 0.25");
+            Assert.False(motor.GroundingStatus.FoundAnyGround);
         }
 
         // A minute in the world, walking, running, looking, jumping and crouching, logs no exception and no error.

@@ -88,7 +88,7 @@ namespace MiraRo.Players
 
         #region Button Inputs
         [SerializeField, EnabledIf(nameof(source), InputSource.Manual)] private ButtonInput jumpInput;
-        [SerializeField, EnabledIf(nameof(source), InputSource.Manual)] private ButtonInput runInput, crouchInput;
+        [SerializeField, EnabledIf(nameof(source), InputSource.Manual)] private ButtonInput runInput, secondaryMoveStateInput, crouchInput;
         [SerializeField, EnabledIf(nameof(source), InputSource.Manual)] private ButtonInput interactInput;
         [SerializeField, EnabledIf(nameof(source), InputSource.Manual)] private ButtonInput dropInput, throwInput, scrollUpInput, scrollDownInput;
         [SerializeField, EnabledIf(nameof(source), InputSource.Manual)] private ButtonInput flashlightInput;
@@ -170,6 +170,7 @@ namespace MiraRo.Players
         public Vector2 CombinedLookDeltaInput => LookDeltaInput + (LookInput * Time.unscaledDeltaTime * 720f);
         public ButtonInputState JumpInput => ReadButton(playerActions.jump, ref jumpInput);
         public ButtonInputState RunInput => ReadButton(playerActions.run, ref runInput);
+        public ButtonInputState SecondaryMoveStateInput => ReadButton(playerActions.secondaryMoveState, ref secondaryMoveStateInput);
         public ButtonInputState CrouchInput => ReadButton(playerActions.crouch, ref crouchInput);
         public ButtonInputState InteractInput => ReadButton(playerActions.interact, ref interactInput);
         public ButtonInputState DropItemInput => ReadButton(playerActions.dropItem, ref dropInput);
@@ -193,6 +194,9 @@ namespace MiraRo.Players
 
         private void LateUpdate()
         {
+            // The edge flags of the manual buttons, read from the next frame on.
+            foreach (var button in new[] { jumpInput, runInput, secondaryMoveStateInput, crouchInput, interactInput, dropInput, throwInput, scrollUpInput, scrollDownInput, flashlightInput })
+                button.Update();
             ConsumeInputs();
         }
         /// <summary>
@@ -228,8 +232,7 @@ namespace MiraRo.Players
             }
         }
         /// <summary>
-        /// In Manual mode the edge flags come from the ButtonInput, whose Update is never called
-        /// here.
+        /// In Manual mode the edge flags come from the ButtonInput, updated in LateUpdate.
         /// </summary>
         private ButtonInputState ReadButton(InputActionReference inputAction, ref ButtonInput backingField)
         {

@@ -883,9 +883,11 @@ namespace MiraRo.Players
                 args.airVelocity += ltwPos;
             }
 
-            // This is reset every pre-move before speed is computed. Nothing in this method sets
-            // it again, so GetMovementSpeed only sees the value assigned here.
-            this.HasSecondaryStateInput = false;
+            // Set every pre-move before GetMovementSpeed reads it: the held input (where the state
+            // takes input) or its force flag, while the state is enabled.
+            if (secondaryMovementState.enableInput)
+                inputSecondary = player.InputComponent.SecondaryMoveStateInput.pressed;
+            this.HasSecondaryStateInput = secondaryMovementState.Enabled && (secondaryMovementState.force || inputSecondary);
 
             // This must run before GetMovementSpeed, which reads HasRunInput to choose the speed.
             // Stamina.Update also reads it for run cost.
