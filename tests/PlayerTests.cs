@@ -249,6 +249,12 @@ namespace MiraRo.Tests
             Assert.True(body.GetFloat("direction_z") > 0.5f);
             host.Run("up W");
             Assert.Null(FmodDevice.LastInstance("event:/Shots/PLStepsWalk"));
+
+            // The torso twist pass (with no twist asked) keeps the head's pose as the animation left it.
+            var head = body.GetBoneTransform(HumanBodyBones.Head);
+            head.localRotation = Quaternion.Euler(20, 0, 0);
+            host.Run("wait 0.1");
+            Assert.Equal(20f, head.localEulerAngles.x, 1);
         }
     }
 }

@@ -676,9 +676,9 @@ namespace MiraRo.Animation.Characters
             }
             Quaternion offset = SetBoneRotation(torsoTwistIK.targetBone, eulerAngles, weight, false);
 
-            // Applies the inverse of the torso offset to the head as its local rotation, so the
+            // Applies the inverse of the torso offset to the head's animated local rotation, so the
             // head does not follow the twist.
-            animator.SetBoneLocalRotation(HumanBodyBones.Head, Quaternion.Inverse(offset));
+            animator.SetBoneLocalRotation(HumanBodyBones.Head, Quaternion.Inverse(offset) * animator.GetBoneTransform(HumanBodyBones.Head).localRotation);
         }
 
         private void ApplyLookAtIK()
