@@ -304,8 +304,7 @@ namespace MiraRo.Animation.Characters
 
             public void Apply(Animator animator, InputValues input)
             {
-                // Uses the layer index without the >= 0 check that SetWeight applies.
-                animator.SetLayerWeight(LayerIndex, input.customMotionWeight);
+                SetWeight(input.customMotionWeight);
                 SetBool(animator, stateParameterName, input.customMotionState);
                 SetFloat(animator, speedParameterName, input.customMotionSpeed);
                 SetBool(animator, noTransitionParameterName, input.customMotionNoTransitions);
