@@ -71,7 +71,8 @@ namespace MiraRo.Players
 
         static void UpdateTemporarySources()
         {
-            for (int i = 0; i < temporaryShakeSources.Count; i++)
+            // Backwards, since an expired source removes itself from the list.
+            for (int i = temporaryShakeSources.Count - 1; i >= 0; i--)
             {
                 temporaryShakeSources[i].Update();
             }
@@ -111,8 +112,9 @@ namespace MiraRo.Players
                 else
                 {
                     // Destroying the object disables the component, and its OnDisable removes it
-                    // from the controller's sources.
-                    Object.Destroy(source.gameObject);
+                    // from the controller's sources. A scene change may have destroyed it already.
+                    if (source)
+                        Object.Destroy(source.gameObject);
                     temporaryShakeSources.Remove(this);
                 }
             }
