@@ -261,9 +261,7 @@ namespace MiraRo
                     float forwardTrend = vehicle.ForwardVelocityTrendKmH;
                     
                     string text = $"Vehicle Speed: {forwardSpeed:F2} km/h | Trend: {forwardTrend:F2} km/h";
-                    // Reads the local player's position without checking it exists, unlike the
-                    // health and temperature sections.
-                    if (!vehicle.Interior.IsInside(Player.LocalInstance.transform.position))
+                    if (Player.LocalInstance && !vehicle.Interior.IsInside(Player.LocalInstance.transform.position))
                         text += " (Player Outside)";
                     
                     Line(text);
