@@ -63,9 +63,7 @@ namespace MiraRo.Animation
                 return;
             }
 
-            // The local point is multiplied by the target's local scale; with non-unit scale the
-            // reconstructed position differs from the original.
-            positionOffset = Vector3.Scale(target.InverseTransformPoint(transform.position), target.localScale);
+            positionOffset = target.InverseTransformPoint(transform.position);
             rotationOffset = Quaternion.Inverse(target.rotation) * transform.rotation;
         }
     }
