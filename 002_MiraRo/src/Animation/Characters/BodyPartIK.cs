@@ -160,8 +160,7 @@ namespace MiraRo.Animation.Characters
             {
                 result.targetPos = a.TargetPos;
                 result.targetRot = a.TargetRot;
-                // Unlike Lerp, a lone target from a keeps its full weight regardless of t.
-                result.weight = a.weight;
+                result.weight = (1.0f - t) * a.weight;
             }
             else if (b.HasTarget)
             {
@@ -178,7 +177,7 @@ namespace MiraRo.Animation.Characters
             else if (a.HasHint)
             {
                 result.hintPos = a.HintPos;
-                result.hintWeight = a.hintWeight;
+                result.hintWeight = (1.0f - t) * a.hintWeight;
             }
             else if (b.HasHint)
             {

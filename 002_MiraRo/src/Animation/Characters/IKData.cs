@@ -59,7 +59,7 @@ namespace MiraRo.Animation.Characters
             else if (a.torsoTwistWeight > 0)
             {
                 result.torsoTwistAngle = a.torsoTwistAngle;
-                result.torsoTwistWeight = a.torsoTwistWeight;
+                result.torsoTwistWeight = (1.0f - t) * a.torsoTwistWeight;
             }
             else if (b.torsoTwistWeight > 0)
             {
@@ -71,14 +71,19 @@ namespace MiraRo.Animation.Characters
         }
 
         /// <summary>
-        /// A pose only one side has is kept, faded in by t when it comes from b.
+        /// A pose only one side has is kept, faded out by t when it comes from a and in by t when
+        /// it comes from b.
         /// </summary>
         private static HandPoseSettings? LerpAdditive(HandPoseSettings? a, HandPoseSettings? b, float t)
         {
             if (a.HasValue && b.HasValue)
                 return HandPoseSettings.LerpAdditive(a.Value, b.Value, t);
             if (a.HasValue)
-                return a;
+            {
+                HandPoseSettings pose = a.Value;
+                pose.poseWeight *= 1 - t;
+                return pose;
+            }
             if (b.HasValue)
             {
                 HandPoseSettings pose = b.Value;
