@@ -24,7 +24,7 @@ namespace MiraRo.Players
         {
             get
             {
-                float scale = sensitivityScale * Modifier?.lookSensitivityMult.GetOrFallback(1) ?? 1;
+                float scale = sensitivityScale * (Modifier?.lookSensitivityMult.GetOrFallback(1) ?? 1);
                 // The camera is only assigned by Init, so FOV scaling is not applied before Init
                 // has run.
                 if (camera) scale *= fovSensitivityScaling.Evaluate(camera.fieldOfView);
