@@ -558,7 +558,7 @@ namespace MiraRo.Players
 			moveDir += airVelocity;
 			Vector3 moveVelocity = moveDir * delta;
 
-			customInputVelocity = moveVelocity;
+			customInputVelocity = moveDir;
 			kccMotor.BaseVelocity = moveDir;
 			lastVelocity = moveDir;
 			lastNoClipVelocity = moveDir;
