@@ -316,8 +316,10 @@ namespace MiraRo.Players
                 // planted relative to the body.
                 var movement = args.TargetPosition - args.LastPosition;
 
-                activeCharacter.footIK.leftFootTarget.position += movement;
-                activeCharacter.footIK.rightFootTarget.position += movement;
+                if (activeCharacter.footIK.leftFootTarget)
+                    activeCharacter.footIK.leftFootTarget.position += movement;
+                if (activeCharacter.footIK.rightFootTarget)
+                    activeCharacter.footIK.rightFootTarget.position += movement;
             }
         }
         /// <summary>
