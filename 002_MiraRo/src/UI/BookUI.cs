@@ -24,7 +24,7 @@ namespace MiraRo.UI
         /// Uses Unity object truthiness, so a destroyed BookContent also counts as closed.
         /// </summary>
         public bool IsOpen => openBook;
-        public bool HasNextPage => openBook && currentPageIndex < openBook.PageCount;
+        public bool HasNextPage => openBook && currentPageIndex < openBook.PageCount - 1;
         public bool HasPreviousPage => openBook && currentPageIndex > 0;
 
         private void Awake()
