@@ -80,10 +80,7 @@ namespace MiraRo
             if (!light || !this.renderer)
                 return;
 
-            var color = this.light.useColorTemperature
-                ? Mathf.CorrelatedColorTemperatureToRGB(this.light.colorTemperature) *
-                  this.light.color
-                : this.light.color;
+            var color = this.LightColor;
 
             // Here a light on an inactive object counts as off, while LateUpdate only checks
             // enabled, so the two comparisons can disagree.
@@ -104,6 +101,13 @@ namespace MiraRo
             this.lastLightColor = color;
         }
 
+        /// <summary>
+        /// The light's colour, adjusted by its colour temperature when it uses one.
+        /// </summary>
+        private Color LightColor => this.light.useColorTemperature
+            ? Mathf.CorrelatedColorTemperatureToRGB(this.light.colorTemperature) * this.light.color
+            : this.light.color;
+
         private void LateUpdate()
         {
             if (!light)
@@ -114,9 +118,7 @@ namespace MiraRo
             if (!Application.isPlaying || this.updateEveryFrame)
             {
                 var lightIntensity = light.enabled ? light.intensity : 0;
-                var lightColor = light.useColorTemperature
-                    ? Mathf.CorrelatedColorTemperatureToRGB(light.colorTemperature) * light.color
-                    : light.color;
+                var lightColor = this.LightColor;
 
                 if (lightIntensity != this.lastLightIntensity || lightColor != this.lastLightColor)
                 {
