@@ -201,8 +201,7 @@ namespace MiraRo.Serialization
             {
                 if (valueObj is T)
                 {
-                    T t = (T)valueObj;
-                    value = t;
+                    value = (T)valueObj;
                     return true;
                 }
                 else
