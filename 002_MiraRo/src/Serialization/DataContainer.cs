@@ -344,8 +344,8 @@ namespace MiraRo.Serialization
 
             for (int i = 0; i < builder.Length; i++)
             {
-                bool key = char.IsLetterOrDigit(builder[i]) || builder[i] == '_' || builder[i] == '.';
-                if (!key)
+                bool allowed = char.IsLetterOrDigit(builder[i]) || builder[i] == '_' || builder[i] == '.';
+                if (!allowed)
                 {
                     builder[i] = '_';
                 }
