@@ -52,9 +52,9 @@ namespace MiraRo.Serialization
         {
             IsReadOnly = true;
 
-            foreach (var pair in content.Values)
+            foreach (var value in content.Values)
             {
-                if (pair is DataContainer container)
+                if (value is DataContainer container)
                 {
                     container.MarkReadOnly();
                 }
