@@ -377,13 +377,13 @@ namespace MiraRo.Serialization
                     continue;
                 }
 
-                var mInfo = GetMemberType(member);
+                var memberType = GetMemberType(member);
                 // Unsupported non-primitive types are stored as a nested container under the
                 // member's key and filled recursively.
-                if (IsTypeSupported(mInfo) == false && mInfo.IsPrimitive == false)
+                if (IsTypeSupported(memberType) == false && memberType.IsPrimitive == false)
                 {
                     // If not supported we check whether nested fields must be serialized
-                    if (mInfo.IsClass || mInfo.IsValueType)
+                    if (memberType.IsClass || memberType.IsValueType)
                     {
                         DataContainer sectionContainer;
                         // On load the section is taken from the container. On save an empty
@@ -399,7 +399,7 @@ namespace MiraRo.Serialization
                         // When the member is null, a fresh instance is used.
                         // Activator.CreateInstance needs a public parameterless constructor for
                         // that.
-                        object sectionObject = GetMemberValue(member, target) ?? Activator.CreateInstance(mInfo);
+                        object sectionObject = GetMemberValue(member, target) ?? Activator.CreateInstance(memberType);
                         if (deepIteration) IterateSerialization(sectionObject, sectionContainer, load, checkAttributes, deepIteration);
                         // A struct value is a boxed copy, so after the copy is filled it must be
                         // written back. Class instances are filled in place, and a fresh one is
