@@ -245,8 +245,8 @@ namespace MiraRo
                 else
                 {
                     string envTemp = playerStats.EnvironmentTemperature.ToString("F2");
-                    string tempTemp = playerStats.TemperatureDelta.ToString("F2");
-                    Line($"Env. Temp: {envTemp}°C | Delta: {tempTemp}°C");
+                    string deltaTemp = playerStats.TemperatureDelta.ToString("F2");
+                    Line($"Env. Temp: {envTemp}°C | Delta: {deltaTemp}°C");
                 }
             }
 
