@@ -236,8 +236,7 @@ namespace SimpleTween
         /// </summary>
         public void Skip()
         {
-            float progress = Progress;
-            float unusedDt = (1 - progress) * duration;
+            float unusedDt = (1 - Progress) * duration;
             Progress = 1;
             Stop();
             
