@@ -206,7 +206,7 @@ namespace MiraRo
             var instantAccel = velocityDelta / Time.fixedDeltaTime;
             // This is an exponentially smoothed acceleration in local space with a weight of 5·dt
             // per step (0.1 at 0.02 s), so one jolt moves it by only about a tenth.
-            VelocityTrend = Vector3.Lerp(VelocityTrend, instantAccel, (float)Time.fixedDeltaTime * 5f);
+            VelocityTrend = Vector3.Lerp(VelocityTrend, instantAccel, Time.fixedDeltaTime * 5f);
             lastLocalVelocity = Velocity;
         }
 
