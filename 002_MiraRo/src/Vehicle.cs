@@ -50,7 +50,7 @@ namespace MiraRo
         public Rigidbody Rigidbody => rigidbody;
 
         public bool ParkingBrakeSet => Inputs.Brake.ReadValue() > 0.99f;
-        public int CurrentGear => (int)Inputs.GearShifter.ReadValue().Digital - 1;
+        public int CurrentGear => Inputs.GearShifter.ReadValue().Digital - 1;
         public bool Parked => WorldVelocity.magnitude < 0.1f && ParkingBrakeSet;
 
         public Vector3 WorldVelocity => rigidbody ? rigidbody.linearVelocity : Vector3.zero;
