@@ -166,10 +166,10 @@ namespace MiraRo
 
             // The steering input is read as 0..1 and remapped to -max..+max. An input of 0.75 with
             // a 30° max targets 15°.
-            var maxSteer = ((float)Inputs.Steering.ReadValue() * 2f - 1f) * maxSteeringAngle;
+            var targetSteeringAngle = ((float)Inputs.Steering.ReadValue() * 2f - 1f) * maxSteeringAngle;
             // The angle is rate limited. At 10°/s with a 0.02 s step it moves at most 0.2° per
             // physics step.
-            steeringAngle = Mathf.MoveTowards(steeringAngle, maxSteer, steeringAngleMaxDelta * Time.fixedDeltaTime);
+            steeringAngle = Mathf.MoveTowards(steeringAngle, targetSteeringAngle, steeringAngleMaxDelta * Time.fixedDeltaTime);
             float brakeTorque = (float)Inputs.Brake.ReadValue() * maxBrakeTorque;
 
             float engineTorqueRate = 0;
