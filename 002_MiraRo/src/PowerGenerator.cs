@@ -46,7 +46,7 @@ namespace MiraRo {
 
         public int GeneratedEnergy => generatedEnergy;
 
-        private void IgniteEngine() {
+        private void ToggleGenerator() {
             generatorIsActive = !generatorIsActive;
         }
 
@@ -67,7 +67,7 @@ namespace MiraRo {
                 generatorMaterialOverride = new();
             }
             
-            generatorIgnition.Pressed += IgniteEngine;
+            generatorIgnition.Pressed += ToggleGenerator;
             
             if (soundEmitter) {
                 soundEmitter.Play();
@@ -77,7 +77,7 @@ namespace MiraRo {
         protected override void OnDisable() {
             base.OnDisable();
             
-            generatorIgnition.Pressed -= IgniteEngine;
+            generatorIgnition.Pressed -= ToggleGenerator;
             
             if (soundEmitter) {
                 soundEmitter.Stop();
