@@ -207,8 +207,7 @@ namespace MiraRo {
                 if (consumptionDisplay != null) {
                     consumptionDisplay.ValueSource.type = ValueRefType.Constant;
 
-                    float value = ConsumptionRate;
-                    consumptionDisplay.ValueSource.constantValue = value;
+                    consumptionDisplay.ValueSource.constantValue = ConsumptionRate;
                 }
             }
 
