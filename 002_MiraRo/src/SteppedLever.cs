@@ -139,13 +139,13 @@ namespace MiraRo
                 return;
 
             // Fraction of travel for the current step; with stateCount 3, state 1 gives 0.5.
-            float childStep = state / (stateCount - 1f);
+            float normalizedState = state / (stateCount - 1f);
             
             if (moveRotation)
             {
                 // The rotation range is negated here, unlike in Lever, so the same range turns the
                 // handle the opposite way.
-                Vector3 eulerAngles = handleAxis.GetDirectionVector() * -rotationRange.Lerp(childStep);
+                Vector3 eulerAngles = handleAxis.GetDirectionVector() * -rotationRange.Lerp(normalizedState);
                 if(tween)
                     handle.TweenLocalRotation(eulerAngles, tweenDuration).SetEase(tweenEase);
                 else
@@ -154,7 +154,7 @@ namespace MiraRo
 
             if (movePosition)
             {
-                var position = Vector3.Lerp(minHandlePosition, maxHandlePosition, childStep);
+                var position = Vector3.Lerp(minHandlePosition, maxHandlePosition, normalizedState);
                 if (tween)
                 {
                     // The tween starts from the previous step's unoffset position, so the snapped
