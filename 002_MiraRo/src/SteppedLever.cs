@@ -159,8 +159,7 @@ namespace MiraRo
                 {
                     // The tween starts from the previous step's unoffset position, so the snapped
                     // offset added at the end of the last tween does not build up.
-                    Vector3 pos =  Vector3.Lerp(minHandlePosition, maxHandlePosition, lastState / (stateCount - 1f));
-                    handle.localPosition = pos;
+                    handle.localPosition = Vector3.Lerp(minHandlePosition, maxHandlePosition, lastState / (stateCount - 1f));
                     handle.TweenLocalPosition(position, tweenDuration)
                         .SetEase(tweenEase)
                         .Callback(() =>
