@@ -93,14 +93,13 @@ namespace MiraRo
         }
         private string FormatControlValue(ControlValue cv)
         {
-            string stringValue = cv.PreferredValueType switch
+            return cv.PreferredValueType switch
             {
                 ControlValueType.Bool => cv.Bool.ToString(),
                 ControlValueType.Analog => FormatFloat(cv.Analog),
                 ControlValueType.Digital => cv.Digital.ToString(),
                 _ => throw new System.ArgumentOutOfRangeException()
             };
-            return stringValue;
         }        
         private void LateTickUpdate()
         {
