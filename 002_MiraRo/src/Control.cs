@@ -107,15 +107,13 @@ namespace MiraRo
 		public void Save(DataContainer data)
 		{
 			// Only the analog part of the value is saved, under the key Load reads back.
-			float a = ReadValue().Analog;
-			data.Add("value", a);
+			data.Add("value", ReadValue().Analog);
 		}
 
 		public void Load(DataContainer data)
 		{
-			float a = data.Get<float>("value");
 			// A rejected value keeps the current state and only logs a warning.
-			if (!WriteValue(a))
+			if (!WriteValue(data.Get<float>("value")))
 				Debug.LogWarning($"Could not write saved ControlValue to " + GetType().Name, this);
 		}
     }
