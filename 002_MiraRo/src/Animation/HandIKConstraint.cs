@@ -10,7 +10,7 @@ namespace MiraRo.Animation
         public bool autoUpdate = false;
         public bool autoAttach = true;
         [Range(0f, 1f)] public float weight;
-        private float l_weight;
+        private float lastWeight;
         public int currentTarget = -1;
         public Transform[] targets;
         private Vector3 positionOffset;
@@ -32,7 +32,7 @@ namespace MiraRo.Animation
             {
                 // Re-captures the offset only when weight rises from zero, so the hand keeps its
                 // pose relative to the target at that moment.
-                if (autoAttach && l_weight <= 0)
+                if (autoAttach && lastWeight <= 0)
                     Attach(CurrentTarget);
 
                 var target = targets[CurrentTarget];
@@ -45,7 +45,7 @@ namespace MiraRo.Animation
                 transform.rotation = Quaternion.Lerp(transform.rotation, targetRot, weight);
             }
 
-            l_weight = weight;
+            lastWeight = weight;
         }
         public void Attach(int targetIndex)
         {
