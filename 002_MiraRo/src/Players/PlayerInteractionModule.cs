@@ -460,12 +460,12 @@ namespace MiraRo.Players
             Interacted?.Invoke(target);
         }
 
-        private void EndInteraction(IInteractive interactiveE)
+        private void EndInteraction(IInteractive interactive)
         {
             // Cleared before InteractEnd so the target sees the module as no longer interacting
             // during its callback.
             CurrentInteractingTarget = null;
-            interactiveE.InteractEnd(player);
+            interactive.InteractEnd(player);
 
             // The hand rig stays on while a prop is still carried so the prop can keep posing the
             // hand.
