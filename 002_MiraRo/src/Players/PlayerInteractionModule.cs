@@ -158,8 +158,8 @@ namespace MiraRo.Players
                 var distance = Vector3.Distance(player.Camera.transform.position, targetWorldPoint);
                 // Break distance is the longest possible ray times (1 + holdExtraRange); with
                 // range 1, extension 0.5 and extra 0.5 this gives 1.5 * 1.5 = 2.25.
-                var modifier = (interactionSettings.range + interactionSettings.rangeDownwardsExtenstion) * (1 + interactionSettings.holdExtraRange);
-                if (distance > modifier)
+                var breakDistance = (interactionSettings.range + interactionSettings.rangeDownwardsExtenstion) * (1 + interactionSettings.holdExtraRange);
+                if (distance > breakDistance)
                 {
                     EndInteraction(CurrentInteractingTarget);
                 }
