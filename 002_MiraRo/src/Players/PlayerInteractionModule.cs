@@ -748,14 +748,14 @@ namespace MiraRo.Players
 
             public void SelectNext()
             {
-                int previous = selectedIndex + 1;
+                int next = selectedIndex + 1;
 
-                if (previous >= slots.Length)
+                if (next >= slots.Length)
                 {
-                    previous = 0;
+                    next = 0;
                 }
 
-                Select(previous);
+                Select(next);
             }
 
             public void Select(int i)
