@@ -220,9 +220,9 @@ namespace MiraRo.Players
         {
             // An unset canMove counts as allowed. Move and jump are gated together, and look is
             // governed only by the interaction flags.
-            var canController = finalModifier.canMove.GetOrFallback(true);
-            inputMove = (InteractionFlags.Check(PlayerInteractionFlags.Move) && canController) ? InputComponent.MoveInput : Vector2.zero;
-            inputJump = InteractionFlags.Check(PlayerInteractionFlags.Jump) && canController && InputComponent.JumpInput.performedThisFrame;
+            var canMove = finalModifier.canMove.GetOrFallback(true);
+            inputMove = (InteractionFlags.Check(PlayerInteractionFlags.Move) && canMove) ? InputComponent.MoveInput : Vector2.zero;
+            inputJump = InteractionFlags.Check(PlayerInteractionFlags.Jump) && canMove && InputComponent.JumpInput.performedThisFrame;
             lookDelta = Vector2.zero;
             if (InteractionFlags.Check(PlayerInteractionFlags.LookHorizontal))
                 lookDelta.x = InputComponent.CombinedLookDeltaInput.x;
