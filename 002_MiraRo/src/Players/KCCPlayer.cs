@@ -672,7 +672,7 @@ namespace MiraRo.Players
 					// The velocity from two ticks back is passed because the latest one has
 					// already been cut short by the ground contact.
 					var onLand = PlayerEventArgs.GetInstance<PlayerLandEventArgs>().Initialize(airTime, lastLocalVelocity2);
-					InvokeModulesWithEventArgs(onLand, _InvokeOnLand, nameof(PlayerModule.OnLand));
+					InvokeModulesWithEventArgs(onLand, InvokeOnLand, nameof(PlayerModule.OnLand));
 				}
 				airTime = 0;
 				jumping = false;

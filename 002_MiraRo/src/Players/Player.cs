@@ -385,7 +385,7 @@ namespace MiraRo.Players
         /// every call.
         /// </summary>
         public static readonly Action<PlayerModule, PlayerPreMoveEventArgs> InvokeOnPreMove = (m, a) => m.OnPreMove(a);
-        public static readonly Action<PlayerModule, PlayerLandEventArgs> _InvokeOnLand = (m, a) => m.OnLand(a);
+        public static readonly Action<PlayerModule, PlayerLandEventArgs> InvokeOnLand = (m, a) => m.OnLand(a);
         public static readonly Action<PlayerModule, PlayerLeftGroundEventArgs> InvokeOnLeftGround = (m, a) => m.OnLeftGround(a);
         public static readonly Action<PlayerModule, PlayerApplyMovementEventArgs> InvokeOnApplyMovement = (m, a) => m.OnApplyMovement(a);
         public static readonly Action<PlayerModule, PlayerCanJumpTestEventArgs> InvokeOnCanJumpTest = (m, a) => m.OnCanJumpTest(a);
