@@ -456,8 +456,7 @@ namespace MiraRo.Animation.Characters
                     // Animator curves give the offset in local units; scaling by localScale keeps
                     // it proportional. This overwrites localPosition every frame, replacing any
                     // other placement.
-                    var offsetHeight = Vector3.Scale(localPositionOffset, transform.localScale);
-                    transform.localPosition = offsetHeight;
+                    transform.localPosition = Vector3.Scale(localPositionOffset, transform.localScale);
                 }
 
 
