@@ -577,8 +577,7 @@ namespace MiraRo.Players
             float noise_X = GetNoise(bandBase, time, frequency, scale);
             float noise_Y = GetNoise(bandBase + 1, time, frequency, scale);
             float noise_Z = GetNoise(bandBase + 2, time, frequency, scale);
-            Vector3 noise = new Vector3(noise_X, noise_Y, noise_Z);
-            return noise;
+            return new Vector3(noise_X, noise_Y, noise_Z);
         }
     }
 }
