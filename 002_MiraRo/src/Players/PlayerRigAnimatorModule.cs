@@ -113,8 +113,6 @@ namespace MiraRo.Players
 
             if (activeCharacter.footIK.rightFootTarget)
                 activeCharacter.footIK.rightFootTarget.position += movement;
-
-            bool _ = player.IsAlive;
         }
         private void SyncHeadBob()
         {
