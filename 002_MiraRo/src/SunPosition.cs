@@ -29,13 +29,13 @@ namespace MiraRo
             double siderealTimeHours = 6.6974 + 2400.0513 * julianCenturies;
 
             // The ratio 366.2422/365.2422 turns elapsed solar hours into sidereal hours.
-            double siderealTimeUT = siderealTimeHours + (366.2422 / 365.2422) * (double)dateTime.TimeOfDay.TotalHours;
+            double siderealTimeUT = siderealTimeHours + (366.2422 / 365.2422) * dateTime.TimeOfDay.TotalHours;
 
             // Multiplying by 15 turns hours into degrees; east longitude is positive.
             double siderealTime = siderealTimeUT * 15 + longitude;
 
             // Refine to number of days (fractional) to specific time.  
-            julianDate += (double)dateTime.TimeOfDay.TotalHours / 24.0;
+            julianDate += dateTime.TimeOfDay.TotalHours / 24.0;
             julianCenturies = julianDate / 36525.0;
 
             // Solar Coordinates  
