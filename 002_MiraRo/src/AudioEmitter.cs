@@ -182,8 +182,7 @@ namespace MiraRo
             // is looked up by name once, on first use.
             if (Settings.Instance.StopEventsOutsideMaxDistance && isActive)
             {
-                string findName = name;
-                var paramRef = cachedParams.Find(x => x.Name == findName);
+                var paramRef = cachedParams.Find(x => x.Name == name);
                 if (paramRef == null)
                 {
                     eventDescription.getParameterDescriptionByName(name, out PARAMETER_DESCRIPTION desc);
