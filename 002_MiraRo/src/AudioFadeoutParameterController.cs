@@ -25,8 +25,7 @@ namespace MiraRo
             // A screen fade affects audio only when the current fade is flagged to do so.
             float screenFader = ScreenFader.currentFadeFadesAudio ? ScreenFader.currentFadeProgress : 0;
             
-            float maxVignetteFade;
-            maxVignetteFade = VolumeSingleton.TryGet(VolumeSingleton.Type.SleepEffect, out Volume volume) ? volume.weight : 0;
+            float maxVignetteFade = VolumeSingleton.TryGet(VolumeSingleton.Type.SleepEffect, out Volume volume) ? volume.weight : 0;
             
             // The stronger fade wins. Screen 0.3 and sleep weight 0.7 give 0.7. A missing sleep
             // volume counts as 0.
