@@ -39,10 +39,9 @@ namespace MiraRo
 
             public void ApplyProperty(MaterialPropertyBlock block, Color lightColor)
             {
-                Color resultingColor = Color.white;
                 // Brightness scales the light color, saturation blends it with its grey, then the
                 // tint applies.
-                resultingColor = brightness * lightColor;
+                Color resultingColor = brightness * lightColor;
                 if (saturation != 1f)
                 {
                     var grey = resultingColor.grayscale;
