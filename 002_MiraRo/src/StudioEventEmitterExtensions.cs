@@ -23,14 +23,14 @@ namespace MiraRo
         }
 
         public static void PlayWithParameter(this StudioEventEmitter emitter, EventReference eventReference,
-            string parameterId, float parameterValue, bool stop = false)
+            string parameterName, float parameterValue, bool stop = false)
         {
             if (stop) emitter.Stop();
             emitter.EventReference = eventReference;
             emitter.Play();
             
             // Set after Play so the value reaches the instance just started.
-            emitter.SetParameter(parameterId, parameterValue);
+            emitter.SetParameter(parameterName, parameterValue);
         }
     }
 }
