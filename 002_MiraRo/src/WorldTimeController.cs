@@ -66,7 +66,7 @@ namespace MiraRo
         private DayTime dayTime = new DayTime(9, 0);
         [SerializeField, ReadOnly]
         private float dayLengthMinutes;
-        [SerializeField, UnityEssentials.SuffixAttribute("s")]
+        [SerializeField, Suffix("s")]
         private float dayLength = 2400f;
 
         public static WorldTimeController Instance { get; private set; }
