@@ -14,7 +14,7 @@ namespace MiraRo
         [Range(0f, 1f)] public float signalReduction;
         [Range(0f, 1f)] public float windStrength;
 
-        [Range(-100, 0f), UnityEssentials.SuffixAttribute("°C")]
+        [Range(-100, 0f), UnityEssentials.Suffix("°C")]
         public float temperature = -50f;
 
         [Range(0f, 10f)]
