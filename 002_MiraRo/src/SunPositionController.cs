@@ -15,7 +15,7 @@ namespace MiraRo
         [SerializeField]
         private float latitude = 47f;
 
-        [SerializeField, UnityEssentials.RequiredAttribute()]
+        [SerializeField, UnityEssentials.Required]
         private Light sunLight;
         [SerializeField]
         private Volume nightAmbientVolume;
