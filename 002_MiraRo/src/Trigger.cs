@@ -26,9 +26,9 @@ namespace MiraRo
 			}
 		}
 
-		protected virtual void OnTriggerChanged(ControlValue obj)
+		protected virtual void OnTriggerChanged(ControlValue value)
 		{
-			if (!obj.Bool)
+			if (!value.Bool)
 			{
 				return;
 			}
