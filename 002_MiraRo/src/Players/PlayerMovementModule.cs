@@ -406,18 +406,18 @@ namespace MiraRo.Players
                 // actually reached.
                 int count = Physics.RaycastNonAlloc(ray, host.raycastHitBuffer, player.Radius * 1.1f, host.gameObject.layer.GetCollisionLayerMask(), QueryTriggerInteraction.Ignore);
 
-                int right = -1;
+                int hitIndex = -1;
                 // The last qualifying hit in the buffer is kept. RaycastNonAlloc returns results
                 // in no guaranteed order.
                 for (int i = 0; i < count; i++)
                 {
                     if (!host.raycastHitBuffer[i].collider.transform.IsChildOf(player.transform))
-                        right = i;
+                        hitIndex = i;
                 }
 
-                if (right < 0) return;
+                if (hitIndex < 0) return;
 
-                RaycastHit hit = host.raycastHitBuffer[right];
+                RaycastHit hit = host.raycastHitBuffer[hitIndex];
 
                 if (ignoreSlidingLayers.ContainsLayer(hit.collider.gameObject.layer)) return;
 
