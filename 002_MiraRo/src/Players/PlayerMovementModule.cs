@@ -700,7 +700,7 @@ namespace MiraRo.Players
                 if (host.player.TryGetModule(out PlayerRigAnimatorModule rigAnim))
                 {
                     rigAnim.SetCustomAnimationClips(climbAnimation, null);
-                    rigAnim.SetCustomAnimationParameters(speed: new float?(0.2f ), state: false);
+                    rigAnim.SetCustomAnimationParameters(speed: 0.2f, state: false);
 
                     var character = rigAnim.GetActiveCharacter();
 
