@@ -615,15 +615,13 @@ namespace MiraRo.Players
                             Vector3 p1 = climbDestPos.WithY(y + host.player.Radius);
                             Vector3 p2 = climbDestPos.WithY(y + host.player.Height - host.player.Radius);
 
-                            int interiorLayerMask = layerMask;
-
-                            int overlaps = Physics.OverlapCapsuleNonAlloc(p1, p2, host.player.Radius, overlapBuffer, interiorLayerMask, QueryTriggerInteraction.Ignore);
+                            int overlaps = Physics.OverlapCapsuleNonAlloc(p1, p2, host.player.Radius, overlapBuffer, layerMask, QueryTriggerInteraction.Ignore);
                             if (overlaps == 0)
                             {
                                 Vector3 rayPos = p1 + (Vector3.down * host.player.Radius);
                                 // The clear capsule must sit on a surface within about one step,
                                 // so the destination is the top of the ledge and not empty air.
-                                if (Physics.Raycast(new Ray(rayPos, Vector3.down), out var hit, climbCheckStep * 1.1f, interiorLayerMask, QueryTriggerInteraction.Ignore))
+                                if (Physics.Raycast(new Ray(rayPos, Vector3.down), out var hit, climbCheckStep * 1.1f, layerMask, QueryTriggerInteraction.Ignore))
                                 {
                                     host.StartCoroutine(ClimbCoroutine(hit.point));
                                     // Cancelling stops the normal jump from firing along with the
