@@ -876,9 +876,9 @@ namespace MiraRo.Players
             {
                 // Only the linear velocity of the reference frame is added to air velocity here.
                 // The angular part is discarded.
-                frameOfReference.GetReferenceFrameDeltas(out var ltwPos, out var _);
+                frameOfReference.GetReferenceFrameDeltas(out var frameVelocity, out var _);
 
-                args.airVelocity += ltwPos;
+                args.airVelocity += frameVelocity;
             }
 
             // Set every pre-move before GetMovementSpeed reads it: the held input (where the state
