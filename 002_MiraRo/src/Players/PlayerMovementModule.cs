@@ -359,7 +359,7 @@ namespace MiraRo.Players
             [NullableRange(30.0f, 90.0f)]
             public NullableFloat defaultTerrainThreshold = new NullableFloat(false, 45.0f);
 
-            public LayerMask ignoreSlidingLayers = 4;
+            public LayerMask ignoreSlidingLayers = Physics.IgnoreRaycastLayer;
 
             public FloatRange slideSpeed = new FloatRange(2.0f, 5.0f);
             [Range(0.0f, 1.0f)]
@@ -559,7 +559,7 @@ namespace MiraRo.Players
             public FloatRange climbLimits = new FloatRange(0.5f, 1.2f);
             [Min(0.01f)]
             public float climbCheckStep = 0.1f;
-            public LayerMask checkLayers = -5;
+            public LayerMask checkLayers = Physics.DefaultRaycastLayers;
             public bool staticOnly = true;
 
             [Min(0.01f)]
