@@ -34,7 +34,7 @@ namespace MiraRo
         [SerializeField]
         private float defaultProximityGhostDistance = 2;
         [SerializeField]
-        private LayerMask propRaycastLayerMask = ~(1 << 2);
+        private LayerMask propRaycastLayerMask = Physics.DefaultRaycastLayers;
 
         [SerializeField, Required]
         private GameObject fallbackPropPrefab;
