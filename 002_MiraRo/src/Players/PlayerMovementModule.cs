@@ -398,9 +398,7 @@ namespace MiraRo.Players
                 Vector3 point = (host.lastGroundCollisionPoint - player.BottomCapsuleDomeCenter),
                         origin = player.BottomCapsuleDomeCenter;
 
-                Vector3 pointnormalized = point.normalized;
-
-                Ray ray = new Ray(origin, pointnormalized);
+                Ray ray = new Ray(origin, point.normalized);
 
                 // The range is slightly beyond the radius so the surface at the contact point is
                 // actually reached.
