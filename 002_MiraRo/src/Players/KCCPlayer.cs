@@ -419,7 +419,7 @@ namespace MiraRo.Players
 			float rateX = Mathf.Abs(desiredDir.x) > Mathf.Abs(moveDir.x) ? accelRate : decelRate;
 			float rateZ = Mathf.Abs(desiredDir.z) > Mathf.Abs(moveDir.z) ? accelRate : decelRate;
 
-			Vector3 oldPos = moveDir;
+			Vector3 unmodifiedMoveDir = moveDir;
 
 			float usedGravityMult = gravityMultiplier;
 			Vector3 usedGravityVector = gravityVector * usedGravityMult;
@@ -461,7 +461,7 @@ namespace MiraRo.Players
 
 			var baseVelocity = Vector3.zero;
 			var args = PlayerEventArgs.GetInstance<PlayerApplyMovementEventArgs>().Initialize(
-				moveDir, baseVelocity, delta, oldPos,
+				moveDir, baseVelocity, delta, unmodifiedMoveDir,
 				inputMovement, movementSpeed, usedGravityVector);
 			InvokeModulesWithEventArgs(args, InvokeOnApplyMovement, nameof(PlayerModule.OnApplyMovement));
 			if (args.Cancelled)
