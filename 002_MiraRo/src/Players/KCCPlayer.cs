@@ -421,8 +421,7 @@ namespace MiraRo.Players
 
 			Vector3 unmodifiedMoveDir = moveDir;
 
-			float usedGravityMult = gravityMultiplier;
-			Vector3 usedGravityVector = gravityVector * usedGravityMult;
+			Vector3 usedGravityVector = gravityVector * gravityMultiplier;
 
 			// Ground control only applies while gravity points against the player's up; with
 			// gravity turned toward up, the player uses air control and keeps falling even when
@@ -439,9 +438,8 @@ namespace MiraRo.Players
 			}
 			else
 			{
-				float currAirControl = airControl;
-				moveDir.x = rateX > 0 ? Mathf.Lerp(moveDir.x, desiredDir.x, delta * rateX * currAirControl) : desiredDir.x;
-				moveDir.z = rateZ > 0 ? Mathf.Lerp(moveDir.z, desiredDir.z, delta * rateZ * currAirControl) : desiredDir.z;
+				moveDir.x = rateX > 0 ? Mathf.Lerp(moveDir.x, desiredDir.x, delta * rateX * airControl) : desiredDir.x;
+				moveDir.z = rateZ > 0 ? Mathf.Lerp(moveDir.z, desiredDir.z, delta * rateZ * airControl) : desiredDir.z;
 
 				// Apply gravity
 				moveDir += usedGravityVector * delta;
