@@ -132,12 +132,12 @@ namespace MiraRo.Players
 
             if (CurrentLookAtTarget != null)
             {
-                float testRotation = Quaternion.LookRotation(CurrentLookAtTarget.Value - head.position).eulerAngles.x;
+                float targetXRotation = Quaternion.LookRotation(CurrentLookAtTarget.Value - head.position).eulerAngles.x;
                 if (lookAtSmoothing > 0)
                 {
-                    newRotation.x = Mathf.LerpAngle(newRotation.x, testRotation, (1f / lookAtSmoothing) * deltaTime);
+                    newRotation.x = Mathf.LerpAngle(newRotation.x, targetXRotation, (1f / lookAtSmoothing) * deltaTime);
                 }
-                else newRotation.x = testRotation;
+                else newRotation.x = targetXRotation;
 
                 accumulatedLookDelta.y = 0;
             }
