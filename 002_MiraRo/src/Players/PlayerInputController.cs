@@ -220,11 +220,11 @@ namespace MiraRo.Players
                 return new T();
             else if (source == InputSource.UserInput)
             {
-                var pd = inputAction.action.ReadValue<T>();
+                var value = inputAction.action.ReadValue<T>();
                 // Mirrors the device value into the field so the inspector shows it and switching
                 // to Manual continues from it.
-                backingField = pd;
-                return pd;
+                backingField = value;
+                return value;
             }
             else
             {
@@ -242,8 +242,8 @@ namespace MiraRo.Players
             {
                 if (inputAction != null)
                 {
-                    bool pd = inputAction.action.IsPressed();
-                    backingField.value = pd;
+                    bool pressed = inputAction.action.IsPressed();
+                    backingField.value = pressed;
                     return new(inputAction.action);
                 }
                 else
