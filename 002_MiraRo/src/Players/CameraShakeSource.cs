@@ -32,8 +32,7 @@ namespace MiraRo.Players
 
         public float GetShakeAmplitude(Vector3 position)
         {
-            float st = GetSourceIntensity(position);
-            return st * intensity;
+            return GetSourceIntensity(position) * intensity;
         }
 
         public float GetSourceIntensity(Vector3 position)
@@ -43,9 +42,7 @@ namespace MiraRo.Players
                 return 0f;
 
             float distance = Vector3.Distance(position, transform.position);
-            distance = 1f - pointFadeDistances.InverseLerp(distance);
-
-            return distance;
+            return 1f - pointFadeDistances.InverseLerp(distance);
         }
 
         void OnDrawGizmosSelected()
