@@ -28,12 +28,12 @@ namespace MiraRo
             get => prop;
             set
             {
-                var e = prop;
+                var previousProp = prop;
                 prop = value;
                 if (collider && !keepSlotCollider)
                     collider.enabled = Prop == null;
 
-                ContentChanged?.Invoke(e, Prop);
+                ContentChanged?.Invoke(previousProp, Prop);
             }
         }
         public Item Item => Prop ? Prop.Item : null;
