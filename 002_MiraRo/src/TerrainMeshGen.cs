@@ -58,7 +58,7 @@ namespace MiraRo
                     uv[y * meshResolution + x] = normalizedPos;
                     // Bilinear sampling lets meshResolution differ from renderResolution.
                     float height = outputTexture.GetPixelBilinear(normalizedPos.x, normalizedPos.y).r;
-                    vertices[y * meshResolution + x] = ((Vector2)normalizedPos).XVY(height);
+                    vertices[y * meshResolution + x] = normalizedPos.XVY(height);
                 }
 
             // A 256 x 256 grid has 65536 vertices, one more than 16-bit indices can address, so
