@@ -340,7 +340,7 @@ namespace MiraRo.Graphics2D
 
                     if (alignRotation)
                     {
-                        float radAngle = -Mathf.PI / 180.0f * Rotation;
+                        float radAngle = -Mathf.Deg2Rad * Rotation;
                         float sin = Mathf.Sin(radAngle);
                         float cos = Mathf.Cos(radAngle);
                         offset = new(offset.x * cos - offset.y * sin, offset.x * sin + offset.y * cos);
@@ -350,7 +350,7 @@ namespace MiraRo.Graphics2D
                     // The translation is relative to the world map's origin, minus the screen
                     // offset.
                     comp.mapTranslation = CenterPosition.XZ() - WorldMap.Instance.transform.position.XZ() - offset;
-                    comp.mapRotation = alignRotation ? Mathf.PI / 180.0f * Rotation : 0;
+                    comp.mapRotation = alignRotation ? Mathf.Deg2Rad * Rotation : 0;
                     comp.mapSize = WorldMap.Instance.Size;
 
                     // When dynamic, the gradient base follows the center's altitude. Otherwise it
