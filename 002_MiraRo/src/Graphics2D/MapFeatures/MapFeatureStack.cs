@@ -13,9 +13,9 @@ namespace MiraRo.Graphics2D.MapFeatures
         {
             foreach (MapFeature feature in stack)
             {
-                if (feature is T latched)
+                if (feature is T match)
                 {
-                    return latched;
+                    return match;
                 }
             }
 
