@@ -90,14 +90,14 @@ namespace MiraRo
             itemsCount: MAX_INSTANCE_COUNT,
             bufferName: "_AmbientOcclusionVolumeData",
             countName: "_AmbientOcclusionVolumeCount",
-            domain: false);
+            canGrow: false);
 
         private static readonly System.Collections.Generic.List<AmbientLightSource> SourceInstances = new();
         private static readonly ShaderBufferBuilder<AmbientLightSource.LightBufferData> sourceBuffer = new(
             itemsCount: MAX_INSTANCE_COUNT,
             bufferName: "_AmbientLightSourceData",
             countName: "_AmbientLightSourceCount",
-            domain: false);
+            canGrow: false);
 
         /// <summary>
         /// Runs before scene load, so the updater exists and the buffers are uploaded (empty)

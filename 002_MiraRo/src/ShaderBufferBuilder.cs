@@ -20,17 +20,17 @@ namespace MiraRo
         /// True lets the buffer grow past itemsCount to hold every item added. False keeps it at
         /// itemsCount items, and items beyond that are dropped with a warning.
         /// </summary>
-        private readonly bool domain;
+        private readonly bool canGrow;
 
         private GraphicsBuffer buffer;
 
         public int Count => items.Count;
 
-        public ShaderBufferBuilder(int itemsCount, string bufferName, string countName, bool domain)
+        public ShaderBufferBuilder(int itemsCount, string bufferName, string countName, bool canGrow)
         {
             this.itemsCount = Mathf.Max(1, itemsCount);
             this.bufferName = bufferName;
-            this.domain = domain;
+            this.canGrow = canGrow;
             bufferId = Shader.PropertyToID(bufferName);
             countId = Shader.PropertyToID(countName);
             items = new List<T>(this.itemsCount);
@@ -38,7 +38,7 @@ namespace MiraRo
 
         public void Add(T item)
         {
-            if (!domain && items.Count >= itemsCount)
+            if (!canGrow && items.Count >= itemsCount)
             {
                 Debug.LogWarning($"{bufferName}: maximum item count ({itemsCount}) reached.");
                 return;
