@@ -380,8 +380,7 @@ namespace MiraRo {
             // Loaded entries are merged into the existing lists, and ids that cannot be resolved
             // are dropped without notice.
             if (data.TryGetContainer("lockedPath", out DataContainer container)) {
-                NavPath path = NavPath.Deserialize(container);
-                lockedPath = path;
+                lockedPath = NavPath.Deserialize(container);
                 LockedPathChanged?.Invoke(lockedPath);
             }
             if (data.TryGet("discoveredNodes", out string nodeIds)) {
